@@ -12,5 +12,9 @@ namespace IxriRa.CMS.Kernel.Common
         zh_TW = (0),
         zh_CN = (1),
         en = (2),
+        /// <summary>
+        /// 伺服器的語系 (設定 SystemLanguage)，CurrentSession.GetLanguage(LanguageEnum.Server) 使用
+        /// </summary>
+        Server = (3),
     }
 }

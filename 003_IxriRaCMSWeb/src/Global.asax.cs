@@ -23,7 +23,7 @@ namespace IxriRa.CMS.Web
             var configuration = WebConfigurationManager.OpenWebConfiguration("~/");
             var systemLanguage = configuration.AppSettings.Settings["SystemLanguage"].Value.ToString();
             if (systemLanguage == "")
-                HttpContext.Current.Application["UserLanguage"] = (int)LanguageEnum.TraditionalChinese;
+                HttpContext.Current.Application["UserLanguage"] = (int)LanguageEnum.zh_TW;
             else
                 HttpContext.Current.Application["UserLanguage"] = int.Parse(systemLanguage);
 
@@ -74,13 +74,13 @@ namespace IxriRa.CMS.Web
                 //直接DLL中設定語系
                 switch (CurrentSession.GetLanguage())
                 {
-                    case LanguageEnum.SimplifiedChinese:
+                    case LanguageEnum.zh_CN:
                         lang = "zh-cn";
                         break;
-                    case LanguageEnum.TraditionalChinese:
+                    case LanguageEnum.zh_TW:
                         lang = "zh-tw";
                         break;
-                    case LanguageEnum.English:
+                    case LanguageEnum.en:
                         lang = "en";
                         break;
                 }

@@ -76,6 +76,11 @@ namespace IxriRa.CMS.Tests
         {
             return Http.PostAsync(Env.SiteUrl + path, new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result;
         }
+        /// <summary>Signs in through the site's sign-in page (Login.aspx, fields Id and Password); returns the page reached.</summary>
+        public string SignIn(string id, string password)
+        {
+            return Post("/Login.aspx", new Dictionary<string, string> { { "Id", id }, { "Password", password } });
+        }
         public void Dispose() { Http.Dispose(); }
     }
 }

@@ -9,10 +9,6 @@ using System.Text;
 using System.Data.SqlClient;
 using System.Web.Services;
 using MySql.Data.MySqlClient;
-using IxriRa.CMS.Web.Classes;
-using IxriRa.CMS.Kernel.Misc;
-using OpenPop.Pop3;
-using OpenPop.Mime;
 using HtmlAgilityPack;
 using System.IO.Pipes;
 

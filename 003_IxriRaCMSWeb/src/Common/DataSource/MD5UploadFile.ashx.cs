@@ -6,7 +6,6 @@ namespace IxriRa.CMS.Web.Common.DataSource
     using System.IO;
     using System.Security.Cryptography;
     using IxriRa.CMS.Kernel.DataAccess;
-    using IxriRa.CMS.Kernel.Model;
     using IxriRa.CMS.Kernel;
     using IxriRa.CMS.Kernel.Extensions;
     using MySql.Data.MySqlClient;

@@ -6,7 +6,6 @@ namespace IxriRa.CMS.Web.Apps.Common.DMZ
     using MySql.Data.MySqlClient;
     using System.Web;
     using IxriRa.CMS.Kernel.DataAccess;
-    using IxriRa.CMS.Kernel.Model;
     using IxriRa.CMS.Kernel.Common;
     using System.Web.Script.Serialization;
     using IxriRa.CMS.Web.Common.Share.Objects;

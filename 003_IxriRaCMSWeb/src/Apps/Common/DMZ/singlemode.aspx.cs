@@ -13,7 +13,6 @@ namespace IxriRa.CMS.Web.Apps.Common.DMZ
     using System.Threading;
     using IxriRa.CMS.Kernel.DataAccess;
     using MySql.Data.MySqlClient;
-    using IxriRa.CMS.Kernel.Model;
     using IxriRa.CMS.Web.Common.Base;
     using System.Web.Configuration;
 

@@ -4,7 +4,6 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using IxriRa.CMS.Web.Common.Base;
 using IxriRa.CMS.Web.Common.Share.Objects;
-using IxriRa.CMS.Web.Common.Share.Services;
 using MySql.Data.MySqlClient;
 using DataAccess = IxriRa.CMS.Kernel.DataAccess.SqlHelper;
 using System.Web.Configuration;

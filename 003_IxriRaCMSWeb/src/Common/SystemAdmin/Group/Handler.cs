@@ -9,7 +9,6 @@ using MySql.Data.MySqlClient;
 using IxriRa.CMS.Kernel;
 using IxriRa.CMS.Kernel.Common;
 using IxriRa.CMS.Web.Common.Base;
-using IxriRa.CMS.Kernel.Sec;
 using IxriRa.CMS.Kernel.DataAccess;
 
 using IxriRa.CMS.Web.Common.Share.Objects;

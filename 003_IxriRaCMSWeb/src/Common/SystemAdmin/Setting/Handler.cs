@@ -7,7 +7,6 @@ using MySql.Data.MySqlClient;
 
 using IxriRa.CMS.Kernel.Common;
 using IxriRa.CMS.Web.Common.Base;
-using IxriRa.CMS.Kernel.Sec;
 using IxriRa.CMS.Kernel.DataAccess;
 
 namespace IxriRa.CMS.Web.Common.SystemAdmin.Setting
