@@ -109,8 +109,6 @@ namespace IxriRa.CMS.Web.Common.DMZ.Device
         /// <param name="context"></param>
         public void ProcessRequest(HttpContext context)
         {
-            context.Response.End();
-
             string IP = context.Request.ServerVariables["REMOTE_ADDR"].ToString();
             if (IP != "127.0.0.1" && IP != "localhost" && IP != "::1")
             {

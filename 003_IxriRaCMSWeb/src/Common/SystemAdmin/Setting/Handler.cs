@@ -109,6 +109,7 @@ namespace IxriRa.CMS.Web.Common.SystemAdmin.Setting
                             SqlHelper.ExecuteNonQuery("Insert Into system_setting (Name,Value,GroupType) Values('SMTPAuth','" + isSmtpAuth + "',1)", true);
                             SqlHelper.ExecuteNonQuery("Insert Into system_setting (Name,Value,GroupType) Values('SMTPId',@Value,1)", true, new MySqlParameter("@Value", smtp_id ?? ""));
                             SqlHelper.ExecuteNonQuery("Insert Into system_setting (Name,Value,GroupType) Values('SMTPPWD',@Value,1)", true, new MySqlParameter("@Value", smtp_pwd ?? ""));
+                            SqlHelper.ExecuteNonQuery("Update system_setting Set Value=@Value Where Name='CMSNW'", true, new MySqlParameter("@Value", systemIP ?? ""));
 
                             string systemLanguage = WebConfigurationManager.AppSettings["SystemLanguage"];
 

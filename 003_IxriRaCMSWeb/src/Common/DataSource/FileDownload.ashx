@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="IxriRa.CMS.Web.Common.DataSource.FileDownload4MD5" %>

@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="IxriRa.CMS.Web.Global" Language="C#" %>
