@@ -113,6 +113,18 @@ namespace IxriRa.CMS.Tests
             Assert.Equal(1L, Convert.ToInt64(Db.Scalar("Select Count(*) From system_debug_log Where LogInfo=@p0", info)));
         }
 
+        [Fact]
+        public void SqlHelperCommitsATransactionOnlyWhenTheWholeCallSucceeds()
+        {
+            string name = "trans " + Guid.NewGuid();
+            var value = new MySql.Data.MySqlClient.MySqlParameter("@Name", name);
+            Assert.ThrowsAny<Exception>(() => IxriRa.CMS.Kernel.DataAccess.SqlHelper.ExecuteNonQuery("Insert Into Table1 (Name) Values(@Name);Insert Into no_such_table Values(1)", true, value));
+            Assert.Equal(0L, Convert.ToInt64(Db.Scalar("Select Count(*) From Table1 Where Name=@p0", name)));
+
+            IxriRa.CMS.Kernel.DataAccess.SqlHelper.ExecuteNonQuery("Insert Into Table1 (Name) Values(@Name)", true, value);
+            Assert.Equal(1L, Convert.ToInt64(Db.Scalar("Select Count(*) From Table1 Where Name=@p0", name)));
+        }
+
         static bool WaitFor(Func<bool> condition)
         {
             for (int i = 0; i < 50; i++)
