@@ -38,26 +38,18 @@ namespace IxriRa.CMS.Tests
         static string Js(object value) { return HttpUtility.JavaScriptStringEncode(value.ToString()); }
 
         [Fact]
-        public void Portal_includes_the_script_of_the_signed_in_role_with_the_user_and_the_menu_root()
+        public void Portal_carries_the_signed_in_user_and_the_menu_root_for_its_script()
         {
+            // Which script each role gets is tested with the sign-in (KernelSiteTests).
             User("viewadmin", "admin pwd", "Admins");
-            User("viewuser", "user pwd", "Users");
             object root = Db.Scalar("Select Ident From " + MenuTable + " Where Ident=ParentIdent And IsFolder=1");
-            using (var site = SignedIn())
-            {
-                string page = site.Get("/Custom/Default/Portal.aspx");
-                Assert.Contains("src=\"JS/SysadmPortal.js\"", page);
-                Assert.Contains("portalMenuRoot = '" + root + "'", page);
-                Assert.Contains("Apps/Handler.ashx?action=GetTree", site.Get("/Custom/Default/JS/SysadmPortal.js"));
-            }
             using (var site = SignedIn("viewadmin", "admin pwd"))
             {
                 string page = site.Get("/Custom/Default/Portal.aspx");
-                Assert.Contains("src=\"JS/AdminPortal.js\"", page);
+                Assert.Contains("portalMenuRoot = '" + root + "'", page);
                 Assert.Contains("portalUserName = 'viewadmin name'", page);
+                Assert.Contains("Apps/Handler.ashx?action=GetTree", site.Get("/Custom/Default/JS/AdminPortal.js"));
             }
-            using (var site = SignedIn("viewuser", "user pwd"))
-                Assert.Contains("src=\"JS/UserPortal.js\"", site.Get("/Custom/Default/Portal.aspx"));
         }
 
         [Fact]
