@@ -645,10 +645,11 @@ namespace IxriRa.CMS.Web.pump
 
             try
             {
-                // The hourly window runs from midnight of the chosen day to the next midnight. The
-                // cookie's time of day is dropped.
+                // The hourly window runs from midnight of the chosen day to 23:59:59, so BETWEEN
+                // does not take the next midnight's reading as a 25th hour. The cookie's time of
+                // day is dropped.
                 startd = new DateTime(iyear, imonth, iday, 0, 0, 0);
-                endd = startd.AddDays(1);
+                endd = startd.AddDays(1).AddSeconds(-1);
             }
             catch (Exception)
             {
@@ -1926,7 +1927,7 @@ namespace IxriRa.CMS.Web.pump
                 // The first line states the range; the second holds the column headers in meter
                 // order 1-9, then 11-17.
                 string aa = "統計報表（每日）," + sdate + " - " + edate + "," + Environment.NewLine;
-                aa += "日期,\t台電總錶總用電(kwh),\t熱泵用電(kwh),\t插座電錶1F用電(kwh),\t插座電錶2F用電(kwh),\t插座電錶3F用電(kwh),\t插座電錶4F用電(kwh),\t插座電錶5F用電(kwh),\t插座電錶6F用電(kwh),\t插座電錶總用電(kwh),\t電燈電錶1F用電(kwh),\t電燈電錶2F用電(kwh),\t電燈電錶3F用電(kwh),\t電燈電錶4F用(kwh),\t電燈電錶5F用電(kwh),\t電燈電錶6F用電(kwh),\t電燈電錶總用電(kwh),";
+                aa += "日期,\t台電總錶總用電(kwh),\t熱泵用電(kwh),\t插座電錶1F用電(kwh),\t插座電錶2F用電(kwh),\t插座電錶3F用電(kwh),\t插座電錶4F用電(kwh),\t插座電錶5F用電(kwh),\t插座電錶6F用電(kwh),\t插座電錶總用電(kwh),\t電燈電錶1F用電(kwh),\t電燈電錶2F用電(kwh),\t電燈電錶3F用電(kwh),\t電燈電錶4F用電(kwh),\t電燈電錶5F用電(kwh),\t電燈電錶6F用電(kwh),\t電燈電錶總用電(kwh),";
 
                 string aa5 = aa + Environment.NewLine;
        
@@ -1947,6 +1948,8 @@ namespace IxriRa.CMS.Web.pump
          
                 context.Response.TransmitFile(path2);
                 context.Response.Flush();
+                // Mono now and then renders the page after End all the same: keep it out of the file.
+                context.Response.SuppressContent = true;
 
 
             }

@@ -561,6 +561,8 @@ namespace IxriRa.CMS.Web.pump
                 context.Response.AddHeader("Content-Disposition", "attachment;   filename=" + functinname + "_" + System.DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".csv;");
                 context.Response.TransmitFile(tempFilename);
                 context.Response.Flush();
+                // Mono now and then renders the page after End all the same: keep it out of the file.
+                context.Response.SuppressContent = true;
                 // Response.End raises ThreadAbortException. The catch below receives it, and the
                 // runtime raises it again at the end of that catch, so nothing runs after this
                 // point for the request.
@@ -663,6 +665,8 @@ namespace IxriRa.CMS.Web.pump
                 context.Response.AddHeader("Content-Disposition", "attachment;   filename=" + functinname + "_" + System.DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".csv;");
                 context.Response.TransmitFile(tempFilename);
                 context.Response.Flush();
+                // Mono now and then renders the page after End all the same: keep it out of the file.
+                context.Response.SuppressContent = true;
                 context.Response.End();
 
             }
@@ -749,6 +753,8 @@ namespace IxriRa.CMS.Web.pump
                 context.Response.AddHeader("Content-Disposition", "attachment;   filename=" + functinname + "_" + System.DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".csv;");
                 context.Response.TransmitFile(tempFilename);
                 context.Response.Flush();
+                // Mono now and then renders the page after End all the same: keep it out of the file.
+                context.Response.SuppressContent = true;
                 context.Response.End();
 
             }
@@ -794,12 +800,8 @@ namespace IxriRa.CMS.Web.pump
                     HttpCookie httpCookieC1 = HttpContext.Current.Request.Cookies["p6day"];
                     if (string.IsNullOrEmpty(httpCookieC1.Value.Trim()))
                     {
-                        // With no start date stored, 61 zero rows labelled 0 to 60 take the place
-                        // of data.
-                        for (int i = 0; i < 61; i++)
-                        {
-                            chartData.Add(new object[4] { i.ToString(), 0, 0, 0 });
-                        }
+                        // With no start date stored, no row is read, and the 61 zero rows below
+                        // take the place of data.
                     }
                     else
                     {
@@ -830,7 +832,7 @@ namespace IxriRa.CMS.Web.pump
 
                             // Rows arrive newest first, and walking the list from its end puts the
                             // chart in time order.
-                            for (int i = ii - 1; i > 0; i--)
+                            for (int i = ii - 1; i > -1; i--)
                             {
                                 object strData = asc1234[i];
                                 chartData.Add(strData);

@@ -357,6 +357,8 @@ namespace IxriRa.CMS.Web.pump
                 context.Response.AddHeader("Content-Disposition", "attachment;   filename=" + functinname + "_" + DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".csv;");
                 context.Response.TransmitFile(file);
                 context.Response.Flush();
+                // Mono now and then renders the page after End all the same: keep it out of the file.
+                context.Response.SuppressContent = true;
 
                 // Response.End aborts the thread. The runtime rethrows the ThreadAbortException at
                 // the end of the catch below, and this stops the rest of the page from rendering
@@ -447,6 +449,8 @@ namespace IxriRa.CMS.Web.pump
                 context.Response.AddHeader("Content-Disposition", "attachment;   filename=" + functinname + "_" + DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".csv;");
                 context.Response.TransmitFile(file);
                 context.Response.Flush();
+                // Mono now and then renders the page after End all the same: keep it out of the file.
+                context.Response.SuppressContent = true;
 
                 context.Response.End();
             }
@@ -544,11 +548,11 @@ namespace IxriRa.CMS.Web.pump
                 }
                 if (kk1)
                 {
-                    // When no row was read, 61 rows of ["0", 0, 0, 0] are added so the chart has
-                    // data to draw.
+                    // When no row was read, 61 rows of ["0", 0] to ["60", 0] are added so the
+                    // chart has data to draw.
                     for (int ii = 0; ii < 61; ii++)
                     {
-                        chartData.Add(new object[] { ii.ToString(), 0, 0, 0 });
+                        chartData.Add(new object[] { ii.ToString(), 0 });
                     }
                 }
 
