@@ -255,10 +255,6 @@ namespace IxriRa.CMS.Cmd
                 Array.Copy(Data_Val, 0, SendData, 33, Data_Val.Length);			//移動 Data_Val 128bytes至 SendData 33後,長度36=4+INT(128/4)
 
 
-                cmdSend(SendData);
-                Thread.Sleep(300);
-                cmdSend(SendData);
-                Thread.Sleep(300);
                lock (this)
                {
                    int listenPort = 45317;
@@ -272,6 +268,10 @@ namespace IxriRa.CMS.Cmd
                        Client.Bind(ipep); //進行 Bind
 
                    Client.ReceiveTimeout = 200;
+                   cmdSend(SendData);
+                   Thread.Sleep(300);
+                   cmdSend(SendData);
+                   Thread.Sleep(300);
 
                    EndPoint senderRemote = ipep;
 
