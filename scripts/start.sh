@@ -35,9 +35,14 @@ bash stubs/start-stubs.sh
 # --- the site: fastcgi-mono-server4 behind nginx
 if ! [ -f "$RUN/pids/fastcgi.pid" ] || ! kill -0 "$(cat "$RUN/pids/fastcgi.pid")" 2>/dev/null; then
     rm -rf /tmp/*-temp-aspnet-*   # pages compiled by an earlier run
+    # The device upload "test" writes C:\cms_file.txt: with MONO_IOMAP a relative C:/ folder in the host's
+    # working folder stands in for the Windows drive.
+    mkdir -p "$RUN/host/C:"
+    cd "$RUN/host"
     http_proxy="http://127.0.0.1:$WEATHER_PROXY_PORT" nohup fastcgi-mono-server4 --applications="/:$SITE" \
         --socket="tcp:127.0.0.1:$FASTCGI_PORT" --logfile="$RUN/fastcgi.log" >"$RUN/fastcgi.out" 2>&1 &
     echo $! >"$RUN/pids/fastcgi.pid"
+    cd "$ROOT"
 fi
 cat >"$RUN/nginx/nginx.conf" <<CONF
 pid $RUN/nginx/nginx.pid;

@@ -284,6 +284,18 @@ namespace IxriRa.CMS.Tests
         }
 
         [Fact]
+        public void UploadFile_test_saves_the_uploaded_file_on_the_host()
+        {
+            // C:\cms_file.txt lands in the C: folder that scripts/start.sh gives the site's process for the drive.
+            string content = "device test " + Tag(), saved = Path.Combine(Env.Root, ".run", "host", "C:", "cms_file.txt");
+            Db.Exec("Delete From system_device_tree Where IP='127.0.0.3'");
+            Db.Exec("Insert Into system_device_tree (ID,IP) Values('T1','127.0.0.3')");
+            Assert.Equal("SUCCESS", UploadFrom("127.0.0.3", "/Common/DMZ/Device/AddOrModifyDevice.ashx?option=test", content));
+            Assert.Equal(content, File.ReadAllText(saved));
+            Db.Exec("Delete From system_device_tree Where IP='127.0.0.3'");
+        }
+
+        [Fact]
         public void UploadFile_refuses_an_unknown_device_address()
         {
             Db.Exec("Delete From system_device_tree Where IP='127.0.0.2'");
