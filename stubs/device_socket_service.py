@@ -3,8 +3,7 @@
 # and the "ARE YOU OK" probe of CmdInit.ConnectService. Answers "OK" to a well-formed command and an error
 # text otherwise; logs "<answer>\t<message>" per message to $STUB_LOG_DIR/device_socket.log.
 import json, os, socketserver
-
-LOG = os.path.join(os.environ["STUB_LOG_DIR"], "device_socket.log")
+from tcp_stub import log, serve
 
 
 def check(text):
@@ -51,19 +50,12 @@ class Handler(socketserver.BaseRequestHandler):
             return
         text = data.decode("latin-1")
         answer = check(text)
-        with open(LOG, "a", encoding="utf-8") as f:
-            f.write("%s\t%s\n" % (answer, text.replace("\r", "\\r").replace("\n", "\\n")))
+        log("device_socket", "%s\t%s" % (answer, text))
         try:  # callers that do not wait have already closed their side
             self.request.sendall(answer.encode("ascii"))
         except OSError:
             pass
 
 
-class Server(socketserver.ThreadingTCPServer):
-    allow_reuse_address = True
-    daemon_threads = True
-
-
 if __name__ == "__main__":
-    os.makedirs(os.path.dirname(LOG), exist_ok=True)
-    Server(("127.0.0.1", int(os.environ["DEVICE_SOCKET_PORT"])), Handler).serve_forever()
+    serve("DEVICE_SOCKET_PORT", Handler)
