@@ -25,9 +25,9 @@ namespace IxriRa.CMS.Kernel
 
         public static string UserName { get { return (Get("UserName") ?? "").ToString(); } }
 
-        public static bool IsSYSADM { get { return Get("IsSYSADM") is bool && (bool)Get("IsSYSADM"); } }
+        public static bool IsSYSADM { get { return Get("IsSYSADM") as bool? == true; } }
 
-        public static bool IsAdmin { get { return Get("IsAdmin") is bool && (bool)Get("IsAdmin"); } }
+        public static bool IsAdmin { get { return Get("IsAdmin") as bool? == true; } }
 
         /// <summary>
         /// 使用者的語系：Session 的語系，否則為 Application["UserLanguage"] (Global 依 SystemLanguage 設定)

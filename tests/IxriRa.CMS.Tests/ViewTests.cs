@@ -35,6 +35,9 @@ namespace IxriRa.CMS.Tests
 
         static string MenuTable { get { return AppSetting("IOTMenu") == "1" ? "system_IOT_apps" : "system_apps"; } }
 
+        /// <summary>The function menu's root: the folder that is its own parent.</summary>
+        static object MenuRoot { get { return Db.Scalar("Select Ident From " + MenuTable + " Where Ident=ParentIdent And IsFolder=1"); } }
+
         static string Js(object value) { return HttpUtility.JavaScriptStringEncode(value.ToString()); }
 
         [Fact]
@@ -42,7 +45,7 @@ namespace IxriRa.CMS.Tests
         {
             // Which script each role gets is tested with the sign-in (KernelSiteTests).
             User("viewadmin", "admin pwd", "Admins");
-            object root = Db.Scalar("Select Ident From " + MenuTable + " Where Ident=ParentIdent And IsFolder=1");
+            object root = MenuRoot;
             using (var site = SignedIn("viewadmin", "admin pwd"))
             {
                 string page = site.Get("/Custom/Default/Portal.aspx");
@@ -55,7 +58,7 @@ namespace IxriRa.CMS.Tests
         [Fact]
         public void Apps_page_carries_the_menu_root()
         {
-            object root = Db.Scalar("Select Ident From " + MenuTable + " Where Ident=ParentIdent And IsFolder=1");
+            object root = MenuRoot;
             object name = Db.Scalar("Select Name From " + MenuTable + " Where Ident=@p0", root);
             using (var site = SignedIn())
             {
@@ -69,7 +72,7 @@ namespace IxriRa.CMS.Tests
         [Fact]
         public void Group_page_carries_the_menu_root_for_the_permission_tree()
         {
-            object root = Db.Scalar("Select Ident From " + MenuTable + " Where Ident=ParentIdent And IsFolder=1");
+            object root = MenuRoot;
             using (var site = SignedIn())
                 Assert.Contains("rootFolderIdent = '" + root + "'", site.Get("/Common/SystemAdmin/Group/Main.aspx"));
         }
