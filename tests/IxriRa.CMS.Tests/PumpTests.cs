@@ -289,6 +289,20 @@ namespace IxriRa.CMS.Tests
         }
 
         [Fact]
+        public void Page6_live_view_charts_the_60_newest_rows_ending_with_the_newest()
+        {
+            for (int i = 0; i < 60; i++) Log(Yesterday.AddHours(12).AddMinutes(i), 40 + i, 30 + i, i);
+            using (var site = new Site())
+            {
+                site.Get("/pump/page6.aspx");
+                var rows = Rows(site.Http, "page6.aspx", "GetChartData2");
+                Assert.Equal(60, rows.Length);
+                Assert.Equal("59", rows[59][0]);
+                Assert.Equal(new double[] { 99, 89, 59 }, rows[59].Skip(1).Select(Convert.ToDouble));
+            }
+        }
+
+        [Fact]
         public void Page6_range_view_without_a_start_charts_61_zero_rows()
         {
             using (var http = new HttpClient(new HttpClientHandler { UseCookies = false }))

@@ -863,9 +863,10 @@ namespace IxriRa.CMS.Web.pump
                             asc1234.Add(strData);
                         }
                     }
-                    // Indexes 59 down to 1 need at least 60 rows. Fewer rows, including rows that
-                    // DISTINCT merges, throw ArgumentOutOfRangeException, and the catch logs it.
-                    for (int i = 59; i > 0; i--)
+                    // Indexes 59 down to 0 put the 60 newest rows in time order and need at least 60
+                    // rows. Fewer rows, including rows that DISTINCT merges, throw
+                    // ArgumentOutOfRangeException, and the catch logs it.
+                    for (int i = 59; i > -1; i--)
                     {
                         object strData = asc1234[i];
                         chartData.Add(strData);
