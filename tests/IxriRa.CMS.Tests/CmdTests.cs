@@ -208,18 +208,24 @@ namespace IxriRa.CMS.Tests
             {
                 var cmd = new Cmd4Message();
                 cmd.setLanguage("zh_TW");
-                cmd.setContent("這構这");
+                cmd.setContent("請儲水");
                 cmd.send();
             })[0];
-            // Big5 has no 这: Encoding.Default gives '?', which ConvertT2S passes on as one byte.
-            Assert.Equal(GB.GetBytes("這構?".PadRight(15, '　')).Concat(new byte[3]), At(f, 32, 32));
+            Assert.Equal(new byte[] { 0xC7, 0xEB, 0xB4, 0xA2, 0xCB, 0xAE }, At(f, 32, 6));
         }
 
         [Fact]
-        public void ConvertS2TGivesBig5()
+        public void ConvertT2SGivesTheSimplifiedCharactersInGB2312()
         {
-            byte[] simplified = GB.GetBytes("中文").Concat(new byte[] { 0x01, (byte)'A', (byte)'x', 0x80 }).Concat(GB.GetBytes("这")).ToArray();
-            byte[] expected = Big5.GetBytes("中文Ａx ").Concat(new byte[] { 0xA1, 0x40 }).ToArray();   // no 这 in Big5: a Big5 space
+            Assert.Equal(GB.GetBytes("建构性 请储水 大楼"), new utility().ConvertT2S("建構性 請儲水 大樓"));
+        }
+
+        [Fact]
+        public void ConvertS2TGivesTheTraditionalCharactersInBig5()
+        {
+            Assert.Equal(Big5.GetBytes("這個電梯"), new utility().ConvertS2T(GB.GetBytes("这个电梯")));
+            byte[] simplified = GB.GetBytes("中文").Concat(new byte[] { 0x01, (byte)'A', (byte)'x', 0x80 }).Concat(GB.GetBytes("仫")).ToArray();
+            byte[] expected = Big5.GetBytes("中文Ａx ").Concat(new byte[] { 0xA1, 0x40 }).ToArray();   // no 仫 in Big5: a Big5 space
             Assert.Equal(expected, new utility().ConvertS2T(simplified));
         }
 
