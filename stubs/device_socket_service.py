@@ -42,13 +42,13 @@ class Handler(socketserver.BaseRequestHandler):
                 if not more:
                     break
                 data += more
-                if check(data.decode("latin-1")) == "OK":
+                if check(data.decode("big5", "replace")) == "OK":
                     break
         except OSError:
             pass
         if not data:
             return
-        text = data.decode("latin-1")
+        text = data.decode("big5", "replace")  # the product host's Encoding.Default
         answer = check(text)
         log("device_socket", "%s\t%s" % (answer, text))
         try:  # callers that do not wait have already closed their side

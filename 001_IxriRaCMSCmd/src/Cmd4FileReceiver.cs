@@ -156,7 +156,7 @@ namespace IxriRa.CMS.Cmd
 
            ClientClient.Connect(new IPEndPoint(IPAddress.Parse(WS_IP), WS_Port));
            bool check = ClientClient.Connected;
-           ClientClient.Send(System.Text.Encoding.ASCII.GetBytes(cmdvalue));
+           ClientClient.Send(System.Text.Encoding.Default.GetBytes(cmdvalue));
 
            Byte[] ByteBuf = new Byte[1024];
            int CommCount = 0;
@@ -195,9 +195,7 @@ namespace IxriRa.CMS.Cmd
                setHeader();
 
                //建立檔案
-               FileSecurity fileSecurity = new FileSecurity();
-               fileSecurity.AddAccessRule(new FileSystemAccessRule("Everyone", FileSystemRights.FullControl, AccessControlType.Allow));
-               myFile = File.Create(FileName, 1, FileOptions.None, fileSecurity);
+               myFile = File.Create(FileName);
                long filelength = myFile.Length;
                myFile.Close();
 

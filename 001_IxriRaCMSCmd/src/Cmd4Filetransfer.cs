@@ -92,7 +92,7 @@ namespace IxriRa.CMS.Cmd
 
             ClientClient.Connect(new IPEndPoint(IPAddress.Parse(WS_IP), WS_Port));
             bool check = ClientClient.Connected;
-            ClientClient.Send(System.Text.Encoding.ASCII.GetBytes(cmdvalue));
+            ClientClient.Send(System.Text.Encoding.Default.GetBytes(cmdvalue));
 
             Byte[] ByteBuf = new Byte[1024];
             int CommCount = 0;
@@ -153,7 +153,7 @@ namespace IxriRa.CMS.Cmd
                byte[] b_FileNo = HexStr2HexByte(util.fillFrontzero(string.Format("{0:X}", Convert.ToInt32(FileNo.ToString())), 4));
                Array.Copy(b_FileNo, 0, SendData, 31, b_FileNo.Length);
 
-               int total_Package = Convert.ToInt16(Math.Ceiling((double)filelength / (double)READ_SIZE));
+               int total_Package = Convert.ToInt32(Math.Ceiling((double)filelength / (double)READ_SIZE));
                byte[] p_total_Package = HexStr2HexByte(util.fillFrontzero(string.Format("{0:X}", Convert.ToInt32(total_Package.ToString())), 8));
 
                Array.Copy(p_total_Package, 0, SendData, 33, p_total_Package.Length);
@@ -321,6 +321,7 @@ namespace IxriRa.CMS.Cmd
            {
                Exception ee = er;
                string ErrMsg = ee.ToString();
+               throw;
            }
            return ht_LostRequest;
        }

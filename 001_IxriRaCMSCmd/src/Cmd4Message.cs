@@ -45,7 +45,7 @@ namespace IxriRa.CMS.Cmd
                 if (n.Length != 0)
                 {
                     if (n.Length > 15)
-                        o = n.Length + (15 - n.Length % 15);
+                        o = n.Length + (15 - n.Length % 15) % 15;
                     else
                         o = 15;
                     Rtn = Rtn + n.PadRight(o, '　');

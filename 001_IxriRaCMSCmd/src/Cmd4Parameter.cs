@@ -36,9 +36,8 @@ namespace IxriRa.CMS.Cmd
             byte[] tmpData = new byte[30];//SendData[35]~SendData[64]
             // Zeroes offsets 35-64 first, so nothing from a shorter earlier value is left behind.
             Array.Copy(tmpData, 0, SendData, 35, tmpData.Length);
-            // Shifting left by 4 tests only the low nibble for zero, so 0x10 also takes the string
-            // branch. A result of 0x05 can never occur, because a shifted value always has a zero
-            // low nibble.
+            // The shift is done in int, so only command 0x00 takes the string branch and only
+            // command 0x05 the time-setting branch.
             if ((Data_Cmd[0] << 4) == 0x00)
             {  //访问芯片的地址加连续访问内容设置
                 if (IxriRa.CMS.Kernel.CurrentSession.GetLanguage(IxriRa.CMS.Kernel.Common.LanguageEnum.Server).ToString() == "zh_CN" || Language=="zh_CN")      //判断服务端语言环境
@@ -47,15 +46,14 @@ namespace IxriRa.CMS.Cmd
                     tmpData = System.Text.Encoding.Default.GetBytes(inData);
 
             }
-            else if ((Data_Cmd[0] << 4) == 0x05)
+            else if ((Data_Cmd[0] << 4) == 0x50)
             {//访问芯片的地址加连续访问内容时间设置
             }
             else
-                for (int i = 0; i < SubData_Len[0]; i++) tmpData[i] = (byte)(Convert.ToInt16(inData) / Math.Pow(0x100, (SubData_Len[0] - i - 1)));
+                for (int i = 0; i < SubData_Len[0]; i++) tmpData[i] = (byte)((int)(Convert.ToInt16(inData) / Math.Pow(0x100, (SubData_Len[0] - i - 1))) & 0xFF);
 
-            // Text longer than 30 bytes makes tmpData larger than the zeroed area, and writing
-            // past SendData throws.
-            Array.Copy(tmpData, 0, SendData, 35, tmpData.Length);
+            // Text longer than the 30-byte data area is cut at its end.
+            Array.Copy(tmpData, 0, SendData, 35, Math.Min(tmpData.Length, 30));
         }
         public void setData_Val(byte[] inData)
         {

@@ -159,7 +159,7 @@ namespace IxriRa.CMS.Cmd
         {
             int sLoc;
             ushort idx;
-            ushort Loc = 0;
+            int Loc = 0;
             ushort big5Code;
             byte[] b = new byte[2];
             bool isOverPage;
@@ -199,16 +199,13 @@ namespace IxriRa.CMS.Cmd
                             break;
                         }
                     }
-                    // With no match only one space is written, so the trail byte is handled again
-                    // on the next pass as its own byte.
+                    // With no match one space stands for the character; either way its trail byte
+                    // is consumed with it.
                     if (!isOverPage)
                     {
                         chinaSimplified[Loc++] = 32;
                     }
-                    else
-                    {
-                        sLoc++;
-                    }
+                    sLoc++;
                 }
                 //建構性  --> 建构性
             }

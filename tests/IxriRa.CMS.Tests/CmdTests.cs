@@ -202,6 +202,34 @@ namespace IxriRa.CMS.Tests
         }
 
         [Fact]
+        public void ParameterTimeCommandTakesItsOwnBranch()
+        {
+            byte[] f = Frames(0xA200, 1, () =>
+            {
+                var cmd = new Cmd4Parameter();
+                cmd.setData_Cmd("05");
+                cmd.setSubData_Len(2);
+                cmd.setData_Val("12:30:00");
+                cmd.send();
+            })[0];
+            Assert.Equal(new byte[30], At(f, 35, 30));
+        }
+
+        [Fact]
+        public void MessageLineOfThirtyCharactersFillsTwoDisplayLines()
+        {
+            byte[] f = Frames(41729, 1, () =>
+            {
+                var cmd = new Cmd4Message();
+                cmd.setLanguage("zh_CN");
+                cmd.setContent(new string('一', 30));
+                cmd.send();
+            })[0];
+            Assert.Equal(2, f[26]);
+            Assert.Equal(32 + 30 * 2 + 2 * 2, f.Length);
+        }
+
+        [Fact]
         public void MessageOutsideZhCNGoesThroughConvertT2S()
         {
             byte[] f = Frames(41729, 1, () =>
@@ -218,6 +246,9 @@ namespace IxriRa.CMS.Tests
         public void ConvertT2SGivesTheSimplifiedCharactersInGB2312()
         {
             Assert.Equal(GB.GetBytes("建构性 请储水 大楼"), new utility().ConvertT2S("建構性 請儲水 大樓"));
+            // 佔 (Big5 A6 FB) is not in GB2312: one space, and its trail byte goes with it.
+            Assert.Equal(GB.GetBytes("大").Concat(new byte[] { 32, 0 }), new utility().ConvertT2S("大佔"));
+            Assert.Equal(new byte[] { 32 }.Concat(GB.GetBytes("大")).Concat(new byte[1]), new utility().ConvertT2S("佔大"));
         }
 
         [Fact]
@@ -246,7 +277,7 @@ namespace IxriRa.CMS.Tests
         [Fact]
         public void DoSendAndDoReceiveAskTheSocketService()
         {
-            string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            string file = Path.Combine(Path.GetTempPath(), "門禁" + Path.GetRandomFileName());
             var send = new Cmd4Filetransfer();
             send.setFileName(file);
             Assert.False(send.doSend());   // the service has no such file to send
