@@ -257,7 +257,8 @@ namespace IxriRa.CMS.Kernel.Common
                 }
 
                 attachParameters.Add(new MySqlParameter("@MSGIDENT", "msg_" + msgIdent));
-                SqlHelper.ExecuteNonQuery(attachSql2, true, attachParameters.ToArray());
+                if (attachSql2 != "")
+                    SqlHelper.ExecuteNonQuery(attachSql2, true, attachParameters.ToArray());
             }
 
 
@@ -278,18 +279,25 @@ namespace IxriRa.CMS.Kernel.Common
             {
                 new Thread(new ThreadStart(delegate
                 {
-                    foreach (var item in addressList)
+                    try
                     {
-                        MySqlParameter[] mp1 = 
+                        foreach (var item in addressList)
                         {
-                            new MySqlParameter("@MSGIDENT", msgIdent),
-                            new MySqlParameter("@TYPE", item.Value),
-                            new MySqlParameter("@DMIDENT", item.Key),
-                            new MySqlParameter("@LOC", "INBOX"),
-                            new MySqlParameter("@RN", readNotice)
-                        };
+                            MySqlParameter[] mp1 = 
+                            {
+                                new MySqlParameter("@MSGIDENT", msgIdent),
+                                new MySqlParameter("@TYPE", item.Value),
+                                new MySqlParameter("@DMIDENT", item.Key),
+                                new MySqlParameter("@LOC", "INBOX"),
+                                new MySqlParameter("@RN", readNotice)
+                            };
 
-                        SqlHelper.ExecuteNonQuery("INSERT INTO message_receiver (msg_ident,address_type,user_ident,location,read_notified) VALUES(@MSGIDENT,@TYPE,@DMIDENT,@LOC,@RN)", true, mp1);
+                            SqlHelper.ExecuteNonQuery("INSERT INTO message_receiver (msg_ident,address_type,user_ident,location,read_notified) VALUES(@MSGIDENT,@TYPE,@DMIDENT,@LOC,@RN)", true, mp1);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Tools.WriteDebugLog("ProcessLocalMessage " + msgIdent + ": " + ex.Message);
                     }
                 })).Start();
             }
@@ -301,7 +309,7 @@ namespace IxriRa.CMS.Kernel.Common
             else
             {
                 string tempSubject = string.Format("=?UTF-8?B?{0}?=", Convert.ToBase64String(Encoding.UTF8.GetBytes(subject)));
-                mail.Subject = string.Format("=?UTF-8?B?{0}?=", Convert.ToBase64String(Encoding.UTF8.GetBytes(tempSubject)));
+                mail.Subject = tempSubject;
             }
             mail.Body = content;
             mail.Priority = (System.Net.Mail.MailPriority)priority;

@@ -101,15 +101,16 @@ namespace IxriRa.CMS.Kernel.Common
             ns.ReadTimeout = 2000;
             if (ns.CanRead)
             {
+                // Every read is kept, and the whole reply is decoded at once, so a reply over
+                // several reads or a character split between two reads comes back whole.
+                MemoryStream received = new MemoryStream();
                 do
                 {
-                    // Each pass overwrites receiveMessage instead of appending, so when a reply
-                    // spans several reads only the last chunk is returned. A multi-byte UTF-8
-                    // character split across reads is also decoded badly.
                     bCount = ns.Read(bytReceiveMessage, 0, tmpTcpClient.ReceiveBufferSize);
-                    receiveMessage = System.Text.Encoding.UTF8.GetString(bytReceiveMessage, 0, bCount);
+                    received.Write(bytReceiveMessage, 0, bCount);
                 }
                 while (ns.DataAvailable);
+                receiveMessage = System.Text.Encoding.UTF8.GetString(received.ToArray());
             }
             return receiveMessage;
         }
@@ -126,12 +127,16 @@ namespace IxriRa.CMS.Kernel.Common
             ns.ReadTimeout = timeoutminisec;
             if (ns.CanRead)
             {
+                // Every read is kept, and the whole reply is decoded at once, so a reply over
+                // several reads or a character split between two reads comes back whole.
+                MemoryStream received = new MemoryStream();
                 do
                 {
                     bCount = ns.Read(bytReceiveMessage, 0, tmpTcpClient.ReceiveBufferSize);
-                    receiveMessage = System.Text.Encoding.UTF8.GetString(bytReceiveMessage, 0, bCount);
+                    received.Write(bytReceiveMessage, 0, bCount);
                 }
                 while (ns.DataAvailable);
+                receiveMessage = System.Text.Encoding.UTF8.GetString(received.ToArray());
             }
             return receiveMessage;
         }
@@ -454,9 +459,9 @@ namespace IxriRa.CMS.Kernel.Common
             if (int.Parse(SqlHelper.ExecuteScalar("Select Count(*) From system_setting Where Name='SYSTEM_GUID'").ToString()) == 0)
                 SqlHelper.ExecuteScalar("Insert Into system_setting (Name,Value) Values('SYSTEM_GUID',@value);", false, new MySqlParameter[] { new MySqlParameter("@value", Guid.NewGuid().ToString()) });
 
-            // The default administrator password is stored encrypted through EncryptDecrypt.
+            // The first administrator password comes from the SysadmInitialPassword setting and is stored encrypted through EncryptDecrypt.
             if (int.Parse(SqlHelper.ExecuteScalar("Select Count(*) From system_setting Where Name='SYSADM_PWD'").ToString()) == 0)
-                SqlHelper.ExecuteScalar("Insert Into system_setting (Name,Value) Values('SYSADM_PWD',@value);", false, new MySqlParameter[] { new MySqlParameter("@value", EncryptDecrypt.Encrypt("sysadm")) });
+                SqlHelper.ExecuteScalar("Insert Into system_setting (Name,Value) Values('SYSADM_PWD',@value);", false, new MySqlParameter[] { new MySqlParameter("@value", EncryptDecrypt.Encrypt(WebConfigurationManager.AppSettings["SysadmInitialPassword"])) });
 
             if (int.Parse(SqlHelper.ExecuteScalar("Select Count(*) From system_setting Where Name='EnableCaptch'").ToString()) == 0)
                 SqlHelper.ExecuteNonQuery("Insert Into system_setting (Name,Value,GroupType) Values('EnableCaptch','0',1)");

@@ -103,6 +103,9 @@ namespace IxriRa.CMS.Tests
             Assert.True(WaitFor(() => Db.Scalar("Select GROUP_CONCAT(user_ident Order By user_ident) From message_receiver Where msg_ident=@p0", msg)?.ToString() == a + "," + b));
             string expected = "NewMsgWithContent@0901####@" + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("notice")) + "@" + msg + "@body";
             Assert.NotNull(Env.WaitForLog("card", line => line == expected));
+            DateTime now = DateTime.Now;
+            string eml = Path.Combine(SiteDir, "Upload", "eMessage", "MessageEML", now.Year.ToString(), now.Month.ToString(), now.Day.ToString(), msg + ".eml");
+            Assert.Contains("Subject: =?UTF-8?B?" + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("notice")) + "?=", File.ReadAllText(eml));
         }
 
         [Fact]

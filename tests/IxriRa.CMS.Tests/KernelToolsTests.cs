@@ -97,6 +97,8 @@ namespace IxriRa.CMS.Tests
             string result = null;
             AssertLogged("card", "CallGETCardInfo", () => result = Tools.SendCommandToServiceGetResult("CallGETCardInfo"));
             Assert.Equal("OK CallGETCardInfo", result);
+            string longCommand = new string('x', 9000);   // an answer longer than one 8192-byte read
+            Assert.Equal("OK " + longCommand, Tools.SendCommandToServiceGetResult(longCommand));
         }
 
         [Fact]
@@ -115,6 +117,9 @@ namespace IxriRa.CMS.Tests
             hoster.RecievedData += (s, e) => received.Add((byte[])e.Data);
             hoster.Start(port);
             Thread.Sleep(300);
+            var second = new UdpSocketHoster();
+            second.Start(0xA320);   // the device stand-in holds this port: this listener ends, and the process goes on
+            Thread.Sleep(300);
             try
             {
                 var sender = new UdpSocketSender("127.0.0.1", port);
@@ -128,7 +133,7 @@ namespace IxriRa.CMS.Tests
                 Assert.Equal("DEV002", r.Device);
                 Assert.Equal(3.5, r.Value);
             }
-            finally { hoster.Stop(); }
+            finally { hoster.Stop(); second.Stop(); }
         }
 
         [Fact]

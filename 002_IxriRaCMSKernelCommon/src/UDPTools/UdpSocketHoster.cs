@@ -66,9 +66,17 @@ namespace IxriRa.CMS.Kernel.Common.UDPTools
         {
             IPEndPoint ipep = new IPEndPoint(IPAddress.Any, this.Port);
             this.mSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-            // Binding to IPAddress.Any listens on every local IPv4 interface; Bind throws on this
-            // thread if the port is already in use.
-            this.mSocket.Bind(ipep);
+            // Binding to IPAddress.Any listens on every local IPv4 interface. A port already in
+            // use is traced, and the listener ends without taking the process with it.
+            try
+            {
+                this.mSocket.Bind(ipep);
+            }
+            catch (Exception ex)
+            {
+                Trace.TraceWarning("UdpSocketHoster.startListen: " + ex.Message);
+                return;
+            }
             //取回資料的端點
             EndPoint fromRemote = new IPEndPoint(IPAddress.Any, 0);
             while (true)

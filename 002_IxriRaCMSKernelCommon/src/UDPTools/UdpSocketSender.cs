@@ -7,8 +7,8 @@ using System.IO;
 namespace IxriRa.CMS.Kernel.Common.UDPTools
 {
     /// <summary>
-    /// Sends single UDP datagrams to Ip:Port. A new socket is created on every send and is never
-    /// closed.
+    /// Sends single UDP datagrams to Ip:Port. A new socket is created for every send and closed
+    /// after it.
     /// </summary>
     public class UdpSocketSender
     {
@@ -26,6 +26,7 @@ namespace IxriRa.CMS.Kernel.Common.UDPTools
             IPEndPoint ipep = new IPEndPoint(IPAddress.Parse(this.Ip), this.Port);
             Socket so = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
             so.SendTo(package, package.Length, SocketFlags.None, ipep);
+            so.Close();
         }
         public void Send(object data)
         {
@@ -41,6 +42,7 @@ namespace IxriRa.CMS.Kernel.Common.UDPTools
             bf.Serialize(ms, data);
             package = ms.ToArray();
             so.SendTo(package, package.Length, SocketFlags.None, ipep);
+            so.Close();
         }
     }
 }
