@@ -183,13 +183,15 @@ namespace IxriRa.CMS.Tests
             Energy(1, Yesterday.AddHours(10), 112.5);
             Energy(1, Yesterday.AddMonths(-2), 50);
             Energy(1, Yesterday.AddMonths(-2).AddHours(1), 57.75);
+            Energy(3, Yesterday.AddHours(1), 10);   // meter 2 has no reading: its column stays blank
+            Energy(3, Yesterday.AddHours(10), 12);
             using (var site = new Site())
             {
                 string page = site.Get("/pump/page3.aspx");
                 var lines = CsvLines(PostBack(site, "/pump/page3.aspx", page, "lbexport", "export", "optday"));
                 Assert.StartsWith("統計報表（每日）", lines[0]);
                 Assert.Contains("\t電燈電錶4F用電(kwh),", lines[1]);
-                Assert.Equal(new[] { Yesterday.ToString("yyyy-MM-dd") + ",12.5," }, lines.Skip(2));
+                Assert.Equal(new[] { Yesterday.ToString("yyyy-MM-dd") + ",12.5, ,2," }, lines.Skip(2));
             }
         }
 
@@ -206,6 +208,9 @@ namespace IxriRa.CMS.Tests
                 Assert.StartsWith("統計報表（每分）", lines[0]);
                 Assert.Single(lines.Skip(2));
                 Assert.EndsWith(",3.5, ,1.25,", lines[2]);
+                // Without the date cookie the page comes back, with nothing exported.
+                using (var fresh = new Site())
+                    Assert.Contains("id=\"Labeldate\"", PostBack(fresh, "/pump/page3.aspx", page, "lbexport", "export", "minute"));
             }
         }
 
@@ -277,12 +282,26 @@ namespace IxriRa.CMS.Tests
         }
 
         [Fact]
-        public void Page6_live_view_exports_the_newest_rows_first()
+        public void Page6_and_page7_show_yesterdays_cop_before_any_reading_today()
+        {
+            Log(Yesterday.AddHours(10), 60, 50, 18, 0, 0);
+            Log(Yesterday.AddHours(11), 60, 50, 18, 1000, 5);
+            using (var site = new Site())
+                foreach (string page in new[] { site.Get("/pump/page6.aspx"), site.Get("/pump/page7.aspx") })
+                    Assert.Equal(new[] { "0.0", "2.33" }, new[] { Label(page, "coptoday"), Label(page, "copysday") });
+        }
+
+        [Fact]
+        public void Page6_live_view_charts_and_exports_the_rows_it_has()
         {
             CopRows();
             using (var site = new Site())
             {
-                var lines = CsvLines(PostBack(site, "/pump/page6.aspx", site.Get("/pump/page6.aspx"), "lbexport"));
+                string page = site.Get("/pump/page6.aspx");
+                var rows = Rows(site.Http, "page6.aspx", "GetChartData2");   // the two 60/50/18 rows of minute 0 are one
+                Assert.Equal(new[] { "0", "1", "2" }, rows.Select(r => (string)r[0]));
+                Assert.Equal(new double[] { 50, 45, 20.5 }, rows[2].Skip(1).Select(Convert.ToDouble));
+                var lines = CsvLines(PostBack(site, "/pump/page6.aspx", page, "lbexport"));
                 Assert.Equal("\"" + Today.AddMinutes(2).ToString("yyyy-MM-dd HH:mm:ss") + "\",\"50\",\"45\",\"20.5\"", lines[1]);
                 Assert.Equal(5, lines.Length);
             }

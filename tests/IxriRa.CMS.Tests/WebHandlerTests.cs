@@ -158,9 +158,9 @@ namespace IxriRa.CMS.Tests
                 {
                     long from = LogEnd("card");
                     Assert.Equal("{ \"success\": true }", site.Post(H, F("action", "SetData", "enable_captch", "on", "pwd_mix", "", "pwd_length", "9",
-                        "smtp_ip", "10.1.2.3", "smtp_port", "2525", "smtp_auth-checkbox", "on", "smtp_id", "mailer", "smtp_pwd", "secret", "system_area", "kaohsiung", "system_ip", "3232235777")));
+                        "smtp_ip", "10.1.2.3", "smtp_port", "2525", "smtp_auth-checkbox", "on", "smtp_id", "mailer", "smtp_pwd", "sec'ret", "system_area", "kaohsiung", "system_ip", "3232235777")));
                     Assert.Contains("UpdateWeatherInfo", LogSince("card", from, "UpdateWeatherInfo"));
-                    Assert.Equal("{ \"success\": true, \"data\":{'enable_captch':'on','check_pwd-checkbox':'','pwd_length':'9','pwd_mix':'','smtp_ip':'10.1.2.3','smtp_port':'2525','smtp_auth-checkbox':'on','smtp_id':'mailer','smtp_pwd':'secret'}}",
+                    Assert.Equal("{ \"success\": true, \"data\":{'enable_captch':'on','check_pwd-checkbox':'','pwd_length':'9','pwd_mix':'','smtp_ip':'10.1.2.3','smtp_port':'2525','smtp_auth-checkbox':'on','smtp_id':'mailer','smtp_pwd':'sec\\u0027ret'}}",
                         site.Get(H + "?action=GetData"));
                     Assert.Equal("3232235777", Db.Scalar("Select Value From system_setting Where Name='CMSNW'"));
                     Assert.Equal("kaohsiung", Db.Scalar("Select Value From system_setting Where Name='Area@ZH'"));
@@ -198,23 +198,28 @@ namespace IxriRa.CMS.Tests
         [Fact]
         public void DeviceFiles_modify_loads_the_file_into_the_row_and_delete_removes_it()
         {
-            string file = "/tmp/devicefile_" + Tag() + ".bin";
+            string file = "devicefile_" + Tag() + ".bin", path = Path.Combine(Env.Root, "003_IxriRaCMSWeb", "src", "Upload", file), outside = "/tmp/" + file;
             const string H = "/Apps/IOTDeviceSystem/DeviceFiles.ashx?ACTION=";
             try
             {
                 using (var site = new Site())
                 {
-                    File.WriteAllBytes(file, new byte[] { 1, 2, 3, 0xFF });
+                    File.WriteAllBytes(path, new byte[] { 1, 2, 3, 0xFF });
                     Assert.Equal("{\"success\":true}", site.Get(H + "modify&FILENAME=" + file));
-                    File.WriteAllText(file, "second version");
+                    File.WriteAllText(path, "second version");
                     Assert.Equal("{\"success\":true}", site.Get(H + "modify&FILENAME=" + file));
                     Assert.Equal(1L, Db.Scalar("Select Count(*) From iot_device_files Where filename=@p0", file));
                     Assert.Equal(Encoding.ASCII.GetBytes("second version"), Db.Scalar("Select content From iot_device_files Where filename=@p0", file));
                     Assert.Equal("{\"success\":true}", site.Get(H + "delete&FILENAME=" + file));
                     Assert.Equal(0L, Db.Scalar("Select Count(*) From iot_device_files Where filename=@p0", file));
+                    // A file outside the site's Upload folder is not read.
+                    File.WriteAllText(outside, "outside");
+                    site.Get(H + "modify&FILENAME=" + outside);
+                    Assert.Equal(DBNull.Value, Db.Scalar("Select content From iot_device_files Where filename=@p0", outside) ?? DBNull.Value);
+                    site.Get(H + "delete&FILENAME=" + outside);
                 }
             }
-            finally { File.Delete(file); }
+            finally { File.Delete(path); File.Delete(outside); }
         }
 
         [Fact]
@@ -280,6 +285,8 @@ namespace IxriRa.CMS.Tests
             Assert.Equal("SN-2", Db.Scalar("Select Group_Concat(SNID) From ehome_gateway Where HouseID=@p0", house));
             Assert.Equal(scene2.ToString(), Db.Scalar("Select Group_Concat(Ident) From ehome_scene Where HouseID=@p0", house));
             Assert.Equal(0L, Db.Scalar("Select Count(*) From ehome_scene_device Where SceneIdent=@p0", scene));
+            // A scene without its switching list is not reported as stored.
+            Assert.NotEqual("SUCCESS", UploadFrom("127.0.0.3", H, Gateway("192.168.7.10", "SN-3", scene, addr).Replace("\"switchingLink\":[],", "")));
             Db.Exec("Delete From system_device_tree Where IP='127.0.0.3'");
         }
 
@@ -317,6 +324,7 @@ namespace IxriRa.CMS.Tests
                 string shown = "<p>Hi <a href=\"http://a.example/\" target=\"_blank\">a</a> <a href=\"/b\" target=\"_blank\">b</a></p>";
                 Assert.Equal(shown, site.Get(H + msg));
                 Assert.Equal("<style>html{font-size:24px;}html font{font-size:inherit;}</style>" + shown, site.Get(H + msg + "&fontSize=24"));
+                Assert.DoesNotContain("large", site.GetResponse(H + msg + "&fontSize=large").Content.ReadAsStringAsync().Result);
                 var r = site.GetResponse(H + img);
                 Assert.Equal("image/png", r.Content.Headers.ContentType.MediaType);
                 Assert.Equal(png, r.Content.ReadAsByteArrayAsync().Result);

@@ -398,9 +398,8 @@ namespace IxriRa.CMS.Web.pump
                 try
                 {
                     DateTime todate = new DateTime(yearint, monthint, dayint, 22, 30, 0);
-                    // The weekday late window ends at 23:59:00, unlike Saturday and Sunday, so
-                    // weekday readings after that minute fall outside every window.
-                    DateTime totoday = new DateTime(yearint, monthint, dayint, 23, 59, 0);
+                    // The weekday late window ends at 23:59:59, as Saturday's and Sunday's do.
+                    DateTime totoday = new DateTime(yearint, monthint, dayint, 23, 59, 59);
                     if (vdate < totoday)
                     {
                         totoday = vdate;

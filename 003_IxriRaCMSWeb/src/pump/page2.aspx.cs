@@ -608,7 +608,7 @@ namespace IxriRa.CMS.Web.pump
                 {
 
                     DateTime vstart = new DateTime(vyear,vm,vd, 22, 30, 0);
-                    DateTime vend = new DateTime(vyear, vm, vd, 23, 59, 00);
+                    DateTime vend = new DateTime(vyear, vm, vd, 23, 59, 59);
                     if (vdate < vend)
                     {
                         vend = vdate;
@@ -874,7 +874,7 @@ namespace IxriRa.CMS.Web.pump
                 {
 
                     DateTime vstart = new DateTime(vyear, vm, vd, 22, 30, 0);
-                    DateTime vend = new DateTime(vyear, vm, vd, 23, 59, 00);
+                    DateTime vend = new DateTime(vyear, vm, vd, 23, 59, 59);
                     if (vdate < vend)
                     {
                         vend = vdate;

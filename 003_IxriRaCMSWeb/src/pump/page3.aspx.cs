@@ -567,7 +567,7 @@ namespace IxriRa.CMS.Web.pump
 
                     DateTime reg1 = new DateTime(iyear, imonth, iday, 22, 30, 0);
 
-                    DateTime reg2 = new DateTime(iyear, imonth, iday, 23, 59, 0);
+                    DateTime reg2 = new DateTime(iyear, imonth, iday, 23, 59, 59);
                     if (vdate < reg2)
                     {
                         reg2 = vdate;
@@ -1633,17 +1633,24 @@ namespace IxriRa.CMS.Web.pump
             else
             {
 
-                var req = HttpContext.Current.Request;
-                var myCookie = req.Cookies["page3Labeldate"];
-                if (!String.IsNullOrEmpty(myCookie.Value.Trim()))
+                try
                 {
-                    string vdate = myCookie.Value;
-                    DateTime vdate2 = System.Convert.ToDateTime(vdate);
-                    DateTime vdate3 = System.Convert.ToDateTime(vdate);
+                    var req = HttpContext.Current.Request;
+                    var myCookie = req.Cookies["page3Labeldate"];
+                    // A missing cookie throws into the empty catch, and nothing is exported.
+                    if (!String.IsNullOrEmpty(myCookie.Value.Trim()))
+                    {
+                        string vdate = myCookie.Value;
+                        DateTime vdate2 = System.Convert.ToDateTime(vdate);
+                        DateTime vdate3 = System.Convert.ToDateTime(vdate);
 
-                    ExportCSV2(Context, "TB_Energy", "範例機構用電趨勢", vdate3.AddDays(-6).ToString("yyyy-MM-dd 00:00:00"), vdate2.ToString("yyyy-MM-dd 23:59:59"));
+                        ExportCSV2(Context, "TB_Energy", "範例機構用電趨勢", vdate3.AddDays(-6).ToString("yyyy-MM-dd 00:00:00"), vdate2.ToString("yyyy-MM-dd 23:59:59"));
 
 
+                    }
+                }
+                catch
+                {
                 }
 
 
@@ -1689,7 +1696,7 @@ namespace IxriRa.CMS.Web.pump
                 else
                     ios = "\\";
 
-                string path2 = path + ios + tableName;
+                string path2 = path + ios + tableName + "_" + Guid.NewGuid().ToString("N");
                 string path3 = "/tmp" + ios + tableName;
 
                 try
@@ -1840,7 +1847,7 @@ namespace IxriRa.CMS.Web.pump
                 else
                     ios = "\\";
 
-                string path2 = path + ios + tableName;
+                string path2 = path + ios + tableName + "_" + Guid.NewGuid().ToString("N");
                 string path3 = "/tmp" + ios + tableName;
 
                 try
@@ -1871,8 +1878,8 @@ namespace IxriRa.CMS.Web.pump
                        
                         
                         // Finds the day's line by its leading date text. Values are appended in
-                        // arrival order, not by id, so a meter with no row on some day moves later
-                        // meters one column left on that line.
+                        // arrival order; a meter with no row on some day leaves a blank cell, so
+                        // each value stays under its own header column (meters 11 to 17 follow 9).
                         for (int p = 0; p < dd.Count; p++)
                         {
                      
@@ -1896,11 +1903,16 @@ namespace IxriRa.CMS.Web.pump
 
 
 
+                            int column = System.Convert.ToInt32(readData["F_Energy_Id"].ToString());
+                            column = column < 10 ? column : column - 1;
+                            int filled = gotit ? dd[gotid].Split(',').Length - 2 : 0;
+                            string pad = string.Concat(Enumerable.Repeat(" ,", Math.Max(0, column - 1 - filled)));
+
                             if (gotit)
                             {
                                 //有重複 就修改
 
-                                dd[gotid] = dd[gotid] + readData["kwhh"].ToString() + ",";
+                                dd[gotid] = dd[gotid] + pad + readData["kwhh"].ToString() + ",";
 
 
                             }
@@ -1908,7 +1920,7 @@ namespace IxriRa.CMS.Web.pump
                             {
                                 //沒有重複==新增
 
-                                dd.Add(readData["ia"].ToString()  + "," +  readData["kwhh"].ToString() + ",");
+                                dd.Add(readData["ia"].ToString()  + "," + pad + readData["kwhh"].ToString() + ",");
 
 
                               

@@ -517,13 +517,13 @@ namespace IxriRa.CMS.Web.pump
                 {
                     sep = "\\";
                 }
-                string tempFilename = tempPath + sep + tableName;
-                string tempFilename2 = "/tmp" + sep + tableName;
+                string tempFilename = tempPath + sep + tableName + "_" + Guid.NewGuid().ToString("N");
+                string tempFilename2 = "/tmp" + sep + Path.GetFileName(tempFilename);
                 try
                 {
-                    // Both deletes matter. MySQL will not write INTO OUTFILE over an existing
-                    // file, and File.Copy below throws when its target already exists. File.Delete
-                    // on a missing file does not throw.
+                    // MySQL will not write INTO OUTFILE over an existing file, and File.Copy below
+                    // throws when its target already exists, so each export names its own files.
+                    // File.Delete on a missing file does not throw.
                     File.Delete(tempFilename);
                     File.Delete(tempFilename2);
 
@@ -618,8 +618,8 @@ namespace IxriRa.CMS.Web.pump
                 {
                     sep = "\\";
                 }
-                string tempFilename = tempPath + sep + tableName;
-                string tempFilename2 = "/tmp" + sep + tableName;
+                string tempFilename = tempPath + sep + tableName + "_" + Guid.NewGuid().ToString("N");
+                string tempFilename2 = "/tmp" + sep + Path.GetFileName(tempFilename);
                 try
                 {
                     File.Delete(tempFilename);
@@ -719,8 +719,8 @@ namespace IxriRa.CMS.Web.pump
                 {
                     sep = "\\";
                 }
-                string tempFilename = tempPath + sep + tableName;
-                string tempFilename2 = "/tmp" + sep + tableName;
+                string tempFilename = tempPath + sep + tableName + "_" + Guid.NewGuid().ToString("N");
+                string tempFilename2 = "/tmp" + sep + Path.GetFileName(tempFilename);
                 try
                 {
                     File.Delete(tempFilename);
@@ -863,10 +863,8 @@ namespace IxriRa.CMS.Web.pump
                             asc1234.Add(strData);
                         }
                     }
-                    // Indexes 59 down to 0 put the 60 newest rows in time order and need at least 60
-                    // rows. Fewer rows, including rows that DISTINCT merges, throw
-                    // ArgumentOutOfRangeException, and the catch logs it.
-                    for (int i = 59; i > -1; i--)
+                    // Walking the list from its end puts the newest rows, 60 at most, in time order.
+                    for (int i = asc1234.Count - 1; i > -1; i--)
                     {
                         object strData = asc1234[i];
                         chartData.Add(strData);
@@ -923,9 +921,7 @@ namespace IxriRa.CMS.Web.pump
             {
 
                // This is set before the query so the label shows 0.0 when today has no rows. AVG
-               // over no rows is NULL, ToString gives an empty string and double.Parse throws. The
-               // catch below then skips every figure after this point in the block, and those
-               // labels keep their earlier text.
+               // over no rows is NULL: today's figure is then left at 0.0 and the others follow.
                coptoday.Text = "0.0";
 
                 double copt1 = 0.0;
@@ -936,7 +932,7 @@ namespace IxriRa.CMS.Web.pump
                  // window ends three minutes before now.
                  using (MySqlDataReader cxm221 = SqlHelper.ExecuteReader("select AVG(hotoutc1),AVG(coldoutc1),MIN(watermeter) AS wmini,   MAX(watermeter) AS wmaxi,MIN(ckw4) AS minpckw4,   MAX(ckw4) AS maxpckw4  from pumplog where logdatetime between  '" + mDateTime1.ToString("yyyy-MM-dd ") + "00:00:00' and '" + DateTime.Now.AddMinutes(-3).ToString("yyyy-MM-dd HH:mm:ss") + "' and wateradd is not null  and wateradd != 0 ", false, new MySqlParameter[0]))
                  {
-                    if (cxm221 .Read())
+                    if (cxm221 .Read() && !cxm221.IsDBNull(0))
                      {
 
                         // The reader finds the column under the text "AVG(hotoutc1)" because the
@@ -949,7 +945,7 @@ namespace IxriRa.CMS.Web.pump
                
                  using (MySqlDataReader cxm221 = SqlHelper.ExecuteReader("select AVG(hotoutc1),AVG(coldoutc1),MIN(watermeter) AS wmini,   MAX(watermeter) AS wmaxi,MIN(ckw4) AS minpckw4,   MAX(ckw4) AS maxpckw4  from pumplog where logdatetime between  '" + mDateTime1.ToString("yyyy-MM-dd ") + "00:00:00' and '" + DateTime.Now.AddMinutes(-3).ToString("yyyy-MM-dd HH:mm:ss") + "'  ", false, new MySqlParameter[0]))
                  {
-                    if (cxm221.Read())
+                    if (cxm221.Read() && !cxm221.IsDBNull(2))
                      {
 
                         double watermeter1 = double.Parse(cxm221["wmaxi"].ToString());
@@ -977,7 +973,7 @@ namespace IxriRa.CMS.Web.pump
                 // with no three-minute margin.
                 using (MySqlDataReader cxm221 = SqlHelper.ExecuteReader("select AVG(hotoutc1),AVG(coldoutc1),MIN(watermeter) AS wmini,   MAX(watermeter) AS wmaxi,MIN(ckw4) AS minpckw4,   MAX(ckw4) AS maxpckw4  from pumplog where logdatetime between  '" + mDateTime1.ToString("yyyy-MM-01 ") + "00:00:00' and '" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss ") + "'  and wateradd is not null  and wateradd != 0 ", false, new MySqlParameter[0]))
                  {
-                     if (cxm221.Read())
+                     if (cxm221.Read() && !cxm221.IsDBNull(0))
                      {
 
                          copt1 = double.Parse(cxm221["AVG(hotoutc1)"].ToString());
@@ -986,7 +982,7 @@ namespace IxriRa.CMS.Web.pump
                  }
                  using (MySqlDataReader cxm221 = SqlHelper.ExecuteReader("select AVG(hotoutc1),AVG(coldoutc1),MIN(watermeter) AS wmini,   MAX(watermeter) AS wmaxi,MIN(ckw4) AS minpckw4,   MAX(ckw4) AS maxpckw4  from pumplog where logdatetime between  '" + mDateTime1.ToString("yyyy-MM-01 ") + "00:00:00' and '" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss ") + "'  ", false, new MySqlParameter[0]))
                  {
-                     if (cxm221.Read())
+                     if (cxm221.Read() && !cxm221.IsDBNull(2))
                      {
 
                          double watermeter1 = double.Parse(cxm221["wmaxi"].ToString());

@@ -315,15 +315,14 @@ namespace IxriRa.CMS.Web.pump
                     S2 = "\\";
                 }
 
-                String file = tempFolder + S2 + tableName;
-                // The output path always starts with "/tmp"; on Windows it becomes "/tmp\copdata".
-                String outfile = "/tmp" + S2 + tableName;
+                // Each export has files of its own: the database server may own the outfile, which
+                // this process then cannot delete, and INTO OUTFILE writes over no file.
+                String file = tempFolder + S2 + tableName + "_" + Guid.NewGuid().ToString("N");
+                // The output path always starts with "/tmp"; on Windows it becomes "/tmp\copdata_...".
+                String outfile = "/tmp" + S2 + Path.GetFileName(file);
 
                 try
                 {
-                    // INTO OUTFILE refuses to overwrite an existing file, so the previous export
-                    // is deleted first. The local copy is deleted so File.Copy below does not fail
-                    // on an existing target.
                     System.IO.File.Delete(file);
                     System.IO.File.Delete(outfile);
                 }
@@ -410,8 +409,8 @@ namespace IxriRa.CMS.Web.pump
                     S2 = "\\";
                 }
 
-                String file = tempFolder + S2 + tableName;
-                String outfile = "/tmp" + S2 + tableName;
+                String file = tempFolder + S2 + tableName + "_" + Guid.NewGuid().ToString("N");
+                String outfile = "/tmp" + S2 + Path.GetFileName(file);
 
                 try
                 {
@@ -610,10 +609,9 @@ namespace IxriRa.CMS.Web.pump
                 scop1 = "select AVG(hotoutc1),AVG(coldoutc1),MIN(watermeter) AS wmini,   MAX(watermeter) AS wmaxi,MIN(ckw4) AS minpckw4,   MAX(ckw4) AS maxpckw4  from pumplog where logdatetime between  '" + daybeforee.ToString("yyyy-MM-dd ") + "00:00:00' and '" + System.DateTime.Now.AddMinutes(-3).ToString("yyyy-MM-dd HH:mm:ss") + "' and wateradd is not null  and wateradd != 0 ";
                 using (MySqlDataReader sdr = SqlHelper.ExecuteReader(scop1))
                 {
-                    if (sdr.Read())
+                    // AVG over no rows is NULL: today's averages then stay 0 and the pass goes on.
+                    if (sdr.Read() && !sdr.IsDBNull(0))
                     {
-                        // AVG over no rows is NULL, whose text is empty. double.Parse then throws
-                        // and ends the pass.
                         h1 = double.Parse(sdr["AVG(hotoutc1)"].ToString());
                         c1 = double.Parse(sdr["AVG(coldoutc1)"].ToString());
                     }
@@ -621,7 +619,7 @@ namespace IxriRa.CMS.Web.pump
                 scop1 = "select AVG(hotoutc1),AVG(coldoutc1),MIN(watermeter) AS wmini,   MAX(watermeter) AS wmaxi,MIN(ckw4) AS minpckw4,   MAX(ckw4) AS maxpckw4  from pumplog where logdatetime between  '" + daybeforee.ToString("yyyy-MM-dd ") + "00:00:00' and '" + System.DateTime.Now.AddMinutes(-3).ToString("yyyy-MM-dd HH:mm:ss") + "'  ";
                 using (MySqlDataReader sdr = SqlHelper.ExecuteReader(scop1))
                 {
-                    if (sdr.Read())
+                    if (sdr.Read() && !sdr.IsDBNull(2))
                     {
                         n1 = double.Parse(sdr["wmaxi"].ToString());
                         m1 = double.Parse(sdr["wmini"].ToString());
@@ -644,7 +642,7 @@ namespace IxriRa.CMS.Web.pump
                 scop1 = "select AVG(hotoutc1),AVG(coldoutc1),MIN(watermeter) AS wmini,   MAX(watermeter) AS wmaxi,MIN(ckw4) AS minpckw4,   MAX(ckw4) AS maxpckw4  from pumplog where logdatetime between  '" + System.DateTime.Now.ToString("yyyy-MM-01 ") + "00:00:00' and '" + System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss ") + "'  and wateradd is not null  and wateradd != 0 ";
                 using (MySqlDataReader sdr = SqlHelper.ExecuteReader(scop1))
                 {
-                    if (sdr.Read())
+                    if (sdr.Read() && !sdr.IsDBNull(0))
                     {
                         j1 = double.Parse(sdr["AVG(hotoutc1)"].ToString());
                         k1 = double.Parse(sdr["AVG(coldoutc1)"].ToString());
@@ -653,7 +651,7 @@ namespace IxriRa.CMS.Web.pump
                 scop1 = "select AVG(hotoutc1),AVG(coldoutc1),MIN(watermeter) AS wmini,   MAX(watermeter) AS wmaxi,MIN(ckw4) AS minpckw4,   MAX(ckw4) AS maxpckw4  from pumplog where logdatetime between  '" + System.DateTime.Now.ToString("yyyy-MM-01 ") + "00:00:00' and '" + System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss ") + "'  ";
                 using (MySqlDataReader sdr = SqlHelper.ExecuteReader(scop1))
                 {
-                    if (sdr.Read())
+                    if (sdr.Read() && !sdr.IsDBNull(2))
                     {
                         y1 = double.Parse(sdr["wmaxi"].ToString());
                         z1 = double.Parse(sdr["wmini"].ToString());

@@ -3,6 +3,7 @@ namespace IxriRa.CMS.Web.Apps.IOTDeviceSystem
     using IxriRa.CMS.Kernel.DataAccess;
     using MySql.Data.MySqlClient;
     using System;
+    using System.IO;
     using System.Web;
 
     public class DeviceFiles : IHttpHandler
@@ -27,8 +28,13 @@ namespace IxriRa.CMS.Web.Apps.IOTDeviceSystem
             {
                 try
                 {
-                    string sql = "REPLACE INTO iot_device_files(filename, content) VALUES(@filename, LOAD_FILE(@filename))";
-                    SqlHelper.ExecuteNonQuery(sql, false, new MySqlParameter[] { new MySqlParameter("@filename", fileName) });
+                    // The file name is taken inside the site's Upload folder, and the database reads no file outside it.
+                    string folder = context.Server.MapPath("/Upload") + Path.DirectorySeparatorChar;
+                    string path = Path.GetFullPath(folder + fileName);
+                    if (!path.StartsWith(folder))
+                        throw new UnauthorizedAccessException(fileName);
+                    string sql = "REPLACE INTO iot_device_files(filename, content) VALUES(@filename, LOAD_FILE(@path))";
+                    SqlHelper.ExecuteNonQuery(sql, false, new MySqlParameter[] { new MySqlParameter("@filename", fileName), new MySqlParameter("@path", path) });
                 }
                 catch (Exception)
                 {

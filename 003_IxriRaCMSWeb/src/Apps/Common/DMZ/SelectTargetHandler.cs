@@ -41,7 +41,7 @@ namespace IxriRa.CMS.Web.Apps.Common.DMZ
                                 object objlevel = SqlHelper.ExecuteScalar("Select Text From system_id_rule Where Level=@Level", false
                                     , new MySqlParameter("@Level", mr["Level"]));
                                 string str_level = "";
-                                if (objlevel.ToString() == System.Web.HttpContext.GetGlobalResourceObject("CMSResource", "Of").ToString())
+                                if (Convert.ToString(objlevel) == System.Web.HttpContext.GetGlobalResourceObject("CMSResource", "Of").ToString())
                                 {
                                     str_level = objlevel + " " + mr["Name"];
                                 }

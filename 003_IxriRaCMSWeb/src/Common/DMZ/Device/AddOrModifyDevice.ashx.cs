@@ -182,6 +182,7 @@ namespace IxriRa.CMS.Web.Common.DMZ.Device
                             catch (Exception ex)
                             {
                                 Tools.SendCommandToService("ProcessingScene@N@" + SavePath, 0);
+                                throw;
                             }
                             context.Response.Write("SUCCESS");
                             break;

@@ -46,7 +46,7 @@ namespace IxriRa.CMS.Web.Common.DMZ.Device
                                     context.Response.Write(htmlDocument.DocumentNode.OuterHtml);
                                 else
                                 {
-                                    string preStyle = "<style>html{font-size:" + fontSize + "px;}html font{font-size:inherit;}</style>";
+                                    string preStyle = "<style>html{font-size:" + Convert.ToDouble(fontSize) + "px;}html font{font-size:inherit;}</style>";
                                     context.Response.Write(preStyle + htmlDocument.DocumentNode.OuterHtml);
                                 }
 
@@ -62,6 +62,7 @@ namespace IxriRa.CMS.Web.Common.DMZ.Device
             }
             catch (Exception ex)
             {
+                context.Response.StatusCode = 500;
                 context.Response.Write("");
             }
         }

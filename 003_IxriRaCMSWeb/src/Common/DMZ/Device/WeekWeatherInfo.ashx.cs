@@ -30,6 +30,7 @@ namespace IxriRa.CMS.Web.Common.DMZ.Device
             }
             catch (Exception ex)
             {
+                context.Response.StatusCode = 502;
             }
         }
 

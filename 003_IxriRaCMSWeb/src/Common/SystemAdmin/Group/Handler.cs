@@ -37,7 +37,7 @@ namespace IxriRa.CMS.Web.Common.SystemAdmin.Group
                                 DataTable allTree = SqlHelper.ExecuteDataTable("Select * From " + tableName + " Where Ident<>ParentIdent Order By ParentIdent,Sort", false);
                                 allTree.PrimaryKey = new DataColumn[] { allTree.Columns["Ident"] };
 
-                                string permissionString = ( SqlHelper.ExecuteScalar("Select Permission From system_group Where Ident=@Ident", false, new MySqlParameter("@Ident", groupIdent)) ).ToString();
+                                string permissionString = Convert.ToString( SqlHelper.ExecuteScalar("Select Permission From system_group Where Ident=@Ident", false, new MySqlParameter("@Ident", groupIdent)) );
                                 bool allPermission = (permissionString == "@ALL");
 
                                 List<string> permission = new List<string>();
@@ -130,7 +130,7 @@ namespace IxriRa.CMS.Web.Common.SystemAdmin.Group
             }
             catch (Exception ex)
             {
-                context.Response.Write("{ \"success\": false, \"msg\":\"" + ex.Message + "\"}");
+                context.Response.Write("{ \"success\": false, \"msg\":\"" + HttpUtility.JavaScriptStringEncode(ex.Message) + "\"}");
             }
         }
 

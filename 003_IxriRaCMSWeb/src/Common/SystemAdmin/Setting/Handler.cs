@@ -42,7 +42,7 @@ namespace IxriRa.CMS.Web.Common.SystemAdmin.Setting
                                             }
                                         case "PWDLength":
                                             {
-                                                items.Add("'pwd_length':'" + reader["Value"] + "'");
+                                                items.Add("'pwd_length':'" + HttpUtility.JavaScriptStringEncode(reader["Value"].ToString()) + "'");
                                                 break;
                                             }
                                         case "PWDMIX":
@@ -52,12 +52,12 @@ namespace IxriRa.CMS.Web.Common.SystemAdmin.Setting
                                             }
                                         case "SMTPIP":
                                             {
-                                                items.Add("'smtp_ip':'" + reader["Value"] + "'");
+                                                items.Add("'smtp_ip':'" + HttpUtility.JavaScriptStringEncode(reader["Value"].ToString()) + "'");
                                                 break;
                                             }
                                         case "SMTPPort":
                                             {
-                                                items.Add("'smtp_port':'" + reader["Value"] + "'");
+                                                items.Add("'smtp_port':'" + HttpUtility.JavaScriptStringEncode(reader["Value"].ToString()) + "'");
                                                 break;
                                             }
                                         case "SMTPAuth":
@@ -67,12 +67,12 @@ namespace IxriRa.CMS.Web.Common.SystemAdmin.Setting
                                             }
                                         case "SMTPId":
                                             {
-                                                items.Add("'smtp_id':'" + reader["Value"] + "'");
+                                                items.Add("'smtp_id':'" + HttpUtility.JavaScriptStringEncode(reader["Value"].ToString()) + "'");
                                                 break;
                                             }
                                         case "SMTPPWD":
                                             {
-                                                items.Add("'smtp_pwd':'" + reader["Value"] + "'");
+                                                items.Add("'smtp_pwd':'" + HttpUtility.JavaScriptStringEncode(reader["Value"].ToString()) + "'");
                                                 break;
                                             }
                                     }
@@ -139,7 +139,7 @@ namespace IxriRa.CMS.Web.Common.SystemAdmin.Setting
             }
             catch (Exception ex)
             {
-                context.Response.Write("{ \"success\": false, \"msg\":\"" + ex.Message + "\"}");
+                context.Response.Write("{ \"success\": false, \"msg\":\"" + HttpUtility.JavaScriptStringEncode(ex.Message) + "\"}");
             }
             
         }
