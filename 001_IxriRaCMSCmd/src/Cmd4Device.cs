@@ -23,7 +23,6 @@ namespace IxriRa.CMS.Cmd
             bool ret=false;
             Socket sck = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             sck.Connect(new IPEndPoint(IPAddress.Parse(WS_IP), WS_Port));
-            bool IsConnected = sck.Connected;
             sck.Send(Encoding.ASCII.GetBytes(JsonCmd));
             byte[] buffer = new byte[1024];
             int len = 0;
@@ -155,7 +154,7 @@ namespace IxriRa.CMS.Cmd
                 byte[] Data_Val = HexStr2HexByte("FFFFFFFFFFFFFFFFFFFFFFFF");
                 Array.Copy(Data_Val, 0, SendData, 31, Data_Val.Length);
                 printHexData("SendData=", SendData, 0, 90);
-                IPEndPoint clientEndPoint = new IPEndPoint(IPAddress.Parse(IP), 41488);
+                IPEndPoint clientEndPoint = new IPEndPoint(IPAddress.Parse(IP), port);
                 Socket clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                 //1. fix for  IN *.*.*.255 can't Broadcast
                 clientSocket.EnableBroadcast = true;

@@ -28,7 +28,6 @@ namespace IxriRa.CMS.Cmd
             bool ret = false;
             Socket sck = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             sck.Connect(new IPEndPoint(IPAddress.Parse(WS_IP), WS_Port));
-            bool IsConnected = sck.Connected;
             sck.Send(Encoding.ASCII.GetBytes(JsonCmd));
             byte[] buffer = new byte[1024];
             int len = 0;
@@ -89,28 +88,28 @@ namespace IxriRa.CMS.Cmd
         {
             try
             {
-                DateTime tatol = Convert.ToDateTime(ActionDateTime);
+                DateTime actionTime = Convert.ToDateTime(ActionDateTime);
                 byte[] byteCode = new byte[1];
                 // Year is stored as an offset from 2000 in one byte, so 2024 is stored as 24.
                 // Years before 2000 or after 2255 wrap around.
-                int iYear = tatol.Year - 2000;
+                int iYear = actionTime.Year - 2000;
                 byteCode[0] = (byte)iYear;
                 // The date and time take offsets 53-58 in the order year, month, day, hour,
                 // minute, second.
                 Array.Copy(byteCode, 0, SendData, 53, byteCode.Length);
-                int iMonth = tatol.Month;
+                int iMonth = actionTime.Month;
                 byteCode[0] = (byte)iMonth;
                 Array.Copy(byteCode, 0, SendData, 54, byteCode.Length);
-                int iDay = tatol.Day;
+                int iDay = actionTime.Day;
                 byteCode[0] = (byte)iDay;
                 Array.Copy(byteCode, 0, SendData, 55, byteCode.Length);
-                int iHour = tatol.Hour;
+                int iHour = actionTime.Hour;
                 byteCode[0] = (byte)iHour;
                 Array.Copy(byteCode, 0, SendData, 56, byteCode.Length);
-                int iMinute = tatol.Minute;
+                int iMinute = actionTime.Minute;
                 byteCode[0] = (byte)iMinute;
                 Array.Copy(byteCode, 0, SendData, 57, byteCode.Length);
-                int iSecond = tatol.Second;
+                int iSecond = actionTime.Second;
                 byteCode[0] = (byte)iSecond;
                 Array.Copy(byteCode, 0, SendData, 58, byteCode.Length);
 

@@ -123,11 +123,9 @@ namespace IxriRa.CMS.Cmd
        }
        public bool doReceive()
        {
-           Cmd4Filetransfer sendfile = new Cmd4Filetransfer();
-
            string cmdstr = "";
-           string strMachType = util.fillFrontzero(string.Format("{0:d}", (byte)MachType[0]), 3);
-           string strMachSubType = util.fillFrontzero(string.Format("{0:d}", (byte)MachSubType[0]), 3);
+           string strMachType = util.fillFrontzero(string.Format("{0:d}", MachType[0]), 3);
+           string strMachSubType = util.fillFrontzero(string.Format("{0:d}", MachSubType[0]), 3);
 
            string strMacID = "";
            for (int k = 0; k < DestMac_ID.Length; k++)
@@ -139,7 +137,7 @@ namespace IxriRa.CMS.Cmd
            }
            util.fillFrontzero(strMacID, 8);
 
-           string strMachSubID = util.fillFrontzero(string.Format("{0:d}", (byte)DestSubID[0]), 3);
+           string strMachSubID = util.fillFrontzero(string.Format("{0:d}", DestSubID[0]), 3);
            cmdstr = strMachType + strMachSubType + strMacID + strMachSubID; 
 
            CmdList cmdlist = new CmdList();
@@ -152,11 +150,10 @@ namespace IxriRa.CMS.Cmd
 
            bool ret = false;
 
-           Socket ClientClient = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+           Socket sck = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
-           ClientClient.Connect(new IPEndPoint(IPAddress.Parse(WS_IP), WS_Port));
-           bool check = ClientClient.Connected;
-           ClientClient.Send(System.Text.Encoding.Default.GetBytes(cmdvalue));
+           sck.Connect(new IPEndPoint(IPAddress.Parse(WS_IP), WS_Port));
+           sck.Send(System.Text.Encoding.Default.GetBytes(cmdvalue));
 
            Byte[] ByteBuf = new Byte[1024];
            int CommCount = 0;
@@ -165,7 +162,7 @@ namespace IxriRa.CMS.Cmd
 
                if (isWait)
                {
-                   CommCount = ClientClient.Receive(ByteBuf);
+                   CommCount = sck.Receive(ByteBuf);
                    byte[] ByteBufValue = new byte[CommCount];
                    Array.Copy(ByteBuf, 0, ByteBufValue, 0, CommCount);
                    string strReturn = Encoding.Default.GetString(ByteBufValue);
@@ -177,7 +174,7 @@ namespace IxriRa.CMS.Cmd
                }
                else
                    ret = true;
-               ClientClient.Close();
+               sck.Close();
            }
            catch (Exception ee)
            {
@@ -196,7 +193,6 @@ namespace IxriRa.CMS.Cmd
 
                //建立檔案
                myFile = File.Create(FileName);
-               long filelength = myFile.Length;
                myFile.Close();
 
 
@@ -223,8 +219,8 @@ namespace IxriRa.CMS.Cmd
            }
            catch (Exception ee)
            {
-               string speech = ee.ToString();
-               if (WS_sw != null)  WS_sw.WriteLine("Cmd4FileReceiver reqFile:{0}", speech);
+               string ErrMsg = ee.ToString();
+               if (WS_sw != null)  WS_sw.WriteLine("Cmd4FileReceiver reqFile:{0}", ErrMsg);
            }
        }
        bool receive_start()
@@ -283,8 +279,7 @@ namespace IxriRa.CMS.Cmd
                        }
                        catch (Exception er)
                        {
-                           Exception ee = er;
-                           string ErrMsg_inner = ee.ToString();
+                           string ErrMsg_inner = er.ToString();
                            if (WS_sw != null) WS_sw.WriteLine("Cmd4FileReceiver receive_start inner:{0}", ErrMsg_inner);
                        }
                    }
@@ -294,8 +289,7 @@ namespace IxriRa.CMS.Cmd
            }
            catch (Exception er)
            {
-               Exception ee = er;
-               string ErrMsg = ee.ToString();
+               string ErrMsg = er.ToString();
                if (WS_sw != null) WS_sw.WriteLine("Cmd4FileReceiver receive_start:{0}", ErrMsg);
            }
            if (WS_sw != null) WS_sw.WriteLine("Cmd4FileReceiver receive_start file_Length:{0}", file_Length);
@@ -370,8 +364,7 @@ namespace IxriRa.CMS.Cmd
                        }
                        catch (Exception er)
                        {
-                           Exception ee = er;
-                           string ErrMsg = ee.ToString();
+                           string ErrMsg = er.ToString();
                            if (WS_sw != null) WS_sw.WriteLine("Cmd4FileReceiver receive_data error:{0}", ErrMsg);
                        }
 
@@ -387,8 +380,7 @@ namespace IxriRa.CMS.Cmd
                }
            }
 		   catch(Exception er) {
-               Exception ee = er;
-               string ErrMsg = ee.ToString();
+               string ErrMsg = er.ToString();
                if (WS_sw != null) WS_sw.WriteLine("Cmd4FileReceiver receive_data:{0}", ErrMsg);
 		   }
            return ht_LostList;
@@ -405,7 +397,6 @@ namespace IxriRa.CMS.Cmd
                setHeader();
                //Create file with zero Length
                myFile = File.Create(FileName);
-               long i = myFile.Length;
                myFile.Close();
 
                FileInfo worker = new FileInfo(FileName);
@@ -441,12 +432,12 @@ namespace IxriRa.CMS.Cmd
 
                        setSerialNo(util.fillFrontzero((SerialNo++).ToString(), 4));
 
-                       byte[] bytetmp = HexStr2HexByte(util.fillFrontzero(string.Format("{0:X}", Convert.ToInt32(countList.ToString())), 2));
+                       byte[] bytetmp = HexStr2HexByte(util.fillFrontzero(string.Format("{0:X}", countList), 2));
                        Array.Copy(bytetmp, 0, SendData, 33, bytetmp.Length);
                    }
                    if (ht_sendLost.Contains(j))
                    {
-                       byte[] bytetmpdata = HexStr2HexByte(util.fillFrontzero(string.Format("{0:X}", Convert.ToInt32(j.ToString())), 8));
+                       byte[] bytetmpdata = HexStr2HexByte(util.fillFrontzero(string.Format("{0:X}", j), 8));
                        Array.Copy(bytetmpdata, 0, SendData, 34 + 4 * curCount, bytetmpdata.Length);
                        ht_sendLost.Remove(j);
                        curCount++;
@@ -473,8 +464,7 @@ namespace IxriRa.CMS.Cmd
            }
            catch (Exception er)
            {
-               Exception ee = er;
-               string ErrMsg = ee.ToString();
+               string ErrMsg = er.ToString();
                if (WS_sw != null) WS_sw.WriteLine("Cmd4FileReceiver send_lost:{0} FileNo:{1}", ErrMsg, FileNo);
            }
        }
@@ -517,7 +507,6 @@ namespace IxriRa.CMS.Cmd
 
                    myFile = File.Open(FileName, FileMode.Create, FileAccess.Write);
                    myFile.Write(b_filedata, 0, file_Length);
-                   long i = myFile.Length;
                    myFile.Close();
                }
                else

@@ -62,8 +62,8 @@ namespace IxriRa.CMS.Cmd
         public bool doSend()
         {
             string cmdstr = "";
-            string strMachType = util.fillFrontzero(string.Format("{0:d}", (byte)MachType[0]), 3);
-            string strMachSubType = util.fillFrontzero(string.Format("{0:d}", (byte)MachSubType[0]), 3);
+            string strMachType = util.fillFrontzero(string.Format("{0:d}", MachType[0]), 3);
+            string strMachSubType = util.fillFrontzero(string.Format("{0:d}", MachSubType[0]), 3);
 
             string strMacID = "";
             for (int k = 0; k < DestMac_ID.Length; k++)
@@ -75,7 +75,7 @@ namespace IxriRa.CMS.Cmd
             }
             util.fillFrontzero(strMacID, 8);
 
-            string strMachSubID = util.fillFrontzero(string.Format("{0:d}", (byte)DestSubID[0]), 3);
+            string strMachSubID = util.fillFrontzero(string.Format("{0:d}", DestSubID[0]), 3);
             cmdstr = strMachType + strMachSubType + strMacID + strMachSubID;
 
             CmdList cmdlist = new CmdList();
@@ -88,11 +88,10 @@ namespace IxriRa.CMS.Cmd
 
             bool ret = false;
 
-            Socket ClientClient = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            Socket sck = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
-            ClientClient.Connect(new IPEndPoint(IPAddress.Parse(WS_IP), WS_Port));
-            bool check = ClientClient.Connected;
-            ClientClient.Send(System.Text.Encoding.Default.GetBytes(cmdvalue));
+            sck.Connect(new IPEndPoint(IPAddress.Parse(WS_IP), WS_Port));
+            sck.Send(System.Text.Encoding.Default.GetBytes(cmdvalue));
 
             Byte[] ByteBuf = new Byte[1024];
             int CommCount = 0;
@@ -101,7 +100,7 @@ namespace IxriRa.CMS.Cmd
 
                 if (isWait)
                 {
-                    CommCount = ClientClient.Receive(ByteBuf);
+                    CommCount = sck.Receive(ByteBuf);
                     byte[] ByteBufValue = new byte[CommCount];
                     Array.Copy(ByteBuf, 0, ByteBufValue, 0, CommCount);
                     string strReturn = Encoding.Default.GetString(ByteBufValue);
@@ -113,7 +112,7 @@ namespace IxriRa.CMS.Cmd
                 }
                 else
                     ret = true;
-                ClientClient.Close();
+                sck.Close();
             }
             catch (Exception er)
             {
@@ -150,14 +149,14 @@ namespace IxriRa.CMS.Cmd
                Array.Copy(abyte, 0, SendData, 33, abyte.Length);
                //file number 2 byte
                FileNo++;
-               byte[] b_FileNo = HexStr2HexByte(util.fillFrontzero(string.Format("{0:X}", Convert.ToInt32(FileNo.ToString())), 4));
+               byte[] b_FileNo = HexStr2HexByte(util.fillFrontzero(string.Format("{0:X}", FileNo), 4));
                Array.Copy(b_FileNo, 0, SendData, 31, b_FileNo.Length);
 
                int total_Package = Convert.ToInt32(Math.Ceiling((double)filelength / (double)READ_SIZE));
-               byte[] p_total_Package = HexStr2HexByte(util.fillFrontzero(string.Format("{0:X}", Convert.ToInt32(total_Package.ToString())), 8));
+               byte[] p_total_Package = HexStr2HexByte(util.fillFrontzero(string.Format("{0:X}", total_Package), 8));
 
                Array.Copy(p_total_Package, 0, SendData, 33, p_total_Package.Length);
-               byte[] p_filelength = HexStr2HexByte(util.fillFrontzero(string.Format("{0:X}", Convert.ToInt32(filelength.ToString())), 8));
+               byte[] p_filelength = HexStr2HexByte(util.fillFrontzero(string.Format("{0:X}", Convert.ToInt32(filelength)), 8));
 
                Array.Copy(p_filelength, 0, SendData, 37, p_filelength.Length);
 
@@ -222,13 +221,13 @@ namespace IxriRa.CMS.Cmd
 
                        Array.Copy(Data_Val, 0, SendData, 33, Data_Val.Length);			//移動 Data_Val 128bytes至 SendData 33後,長度36=4+INT(128/4)
 
-                       bytedatanumber = HexStr2HexByte(util.fillFrontzero(string.Format("{0:X}", Convert.ToInt32(datanumber.ToString())), 8));
+                       bytedatanumber = HexStr2HexByte(util.fillFrontzero(string.Format("{0:X}", datanumber), 8));
 
                        Array.Copy(bytedatanumber, 0, SendData, 33, bytedatanumber.Length);
 
                        setSerialNo(util.fillFrontzero((SerialNo++).ToString(), 4));
 
-                       bytedatalength = HexStr2HexByte(util.fillFrontzero(string.Format("{0:X}", Convert.ToInt32(tmpdata.Length.ToString())), 2));
+                       bytedatalength = HexStr2HexByte(util.fillFrontzero(string.Format("{0:X}", tmpdata.Length), 2));
                        Array.Copy(bytedatalength, 0, SendData, 37, bytedatalength.Length);
                        Array.Copy(tmpdata, 0, SendData, 38, tmpdata.Length);
                        cmdSend(SendData);
@@ -306,8 +305,7 @@ namespace IxriRa.CMS.Cmd
                        }
                        catch (Exception er)
                        {
-                           Exception ee = er;
-                           string ErrMsg = ee.ToString();
+                           string ErrMsg = er.ToString();
                        }
 
 
@@ -319,8 +317,7 @@ namespace IxriRa.CMS.Cmd
            }
            catch (Exception er)
            {
-               Exception ee = er;
-               string ErrMsg = ee.ToString();
+               string ErrMsg = er.ToString();
                throw;
            }
            return ht_LostRequest;

@@ -36,22 +36,22 @@ namespace IxriRa.CMS.Cmd
             inData = inData.Replace("\r\n", "｜");
 
             //讓訊息每一行都變成15字的倍數
-            int o = 0;
+            int lineLength = 0;
             string Rtn = "";
-            string[] nn = inData.Split(Convert.ToChar("｜"));
-            for (int i = 0; i < nn.Length; i++)
+            string[] lines = inData.Split('｜');
+            for (int i = 0; i < lines.Length; i++)
             {
-                string n = nn[i];
-                if (n.Length != 0)
+                string line = lines[i];
+                if (line.Length != 0)
                 {
-                    if (n.Length > 15)
-                        o = n.Length + (15 - n.Length % 15) % 15;
+                    if (line.Length > 15)
+                        lineLength = line.Length + (15 - line.Length % 15) % 15;
                     else
-                        o = 15;
-                    Rtn = Rtn + n.PadRight(o, '　');
+                        lineLength = 15;
+                    Rtn = Rtn + line.PadRight(lineLength, '　');
                 }
                 else
-                    Rtn = Rtn + n.PadRight(15, '　');
+                    Rtn = Rtn + line.PadRight(15, '　');
             }
             inData = Rtn;
 
@@ -60,8 +60,6 @@ namespace IxriRa.CMS.Cmd
                 Data_Len++;
 
             setData_Len(Data_Len);
-
-            byte[] bcontent = new byte[32];
 
             sendMessage = new byte[32 + inData.Length * 2 + Data_Len * 2];
 

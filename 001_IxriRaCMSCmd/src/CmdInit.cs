@@ -295,14 +295,9 @@ namespace IxriRa.CMS.Cmd
         public void printHexData(string Title, byte[] inStrbyte, int start, int end)
         {
             Console.Write("{0}", Title);
-            byte[] tmpbyte = new byte[inStrbyte.Length];
-            tmpbyte = inStrbyte;
-            int tt = 0;
             for (int i = start; i < end; i++)
             {
-                // A C# byte is never negative, so tt always equals the byte value.
-                tt = inStrbyte[i] < 0 ? inStrbyte[i] + 0x100 : inStrbyte[i];
-                String showStr = String.Format("{0:X}", tt);
+                String showStr = String.Format("{0:X}", inStrbyte[i]);
                 Console.Write("{0}", showStr + " ");
             }
             Console.WriteLine();

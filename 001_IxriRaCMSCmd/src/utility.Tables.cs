@@ -6,10 +6,6 @@ namespace IxriRa.CMS.Cmd
 {
     public partial class utility
     {
-        // 繁簡對照表: 由下列繁簡字對與 Big5 (950)、GB2312 (936) 字碼頁算出, 只算一次, 各實例共用
-        private static readonly ushort[,] Big5ToGB = new ushort[13502, 2];
-        private static readonly byte[][] GBToBig5 = new byte[126][];
-
         // 繁簡字對 (繁, 簡): Unihan 的 kSimplifiedVariant 中原字以外的第一個簡體字 (Unihan 有時先列原字, 如 乾: 乾 干); 兩字不同, 繁體在 Big5 內, 簡體在 GB2312 內
         private const string TraditionalToSimplified =
             "丟丢並并乾干亂乱亞亚佇伫併并來来侖仑侶侣俁俣係系俠侠倀伥倆俩倉仓個个們们倫伦偉伟側侧偵侦偽伪傑杰傖伧傘伞備备傢家傭佣傯偬傳传傴伛債债傷伤傾倾僂偻僅仅僉佥僑侨僕仆" +
@@ -130,6 +126,7 @@ namespace IxriRa.CMS.Cmd
             "鹈鵜鹉鵡鹊鵲鹌鵪鹎鵯鹏鵬鹑鶉鹕鶘鹗鶚鹘鶻鹜鶩鹞鷂鹣鶼鹤鶴鹦鸚鹧鷓鹨鷚鹩鷯鹪鷦鹫鷲鹬鷸鹭鷺鹰鷹鹳鸛鹾鹺麦麥麸麩黄黃黉黌黩黷黪黲黾黽鼋黿鼍鼉鼗鞀鼹鼴齐齊齑齏齿齒龀齔" +
             "龃齟龄齡龅齙龆齠龇齜龈齦龉齬龊齪龋齲龌齷龙龍龚龔龛龕龟龜";
 
+        // 繁簡對照表: 由上列繁簡字對與 Big5 (950)、GB2312 (936) 字碼頁算出, 只算一次, 各實例共用
         static utility()
         {
             Encoding big5 = Encoding.GetEncoding(950), gb = Encoding.GetEncoding(936);
@@ -138,28 +135,22 @@ namespace IxriRa.CMS.Cmd
             int row = 0;
             for (int lead = 0x81; lead <= 0xFE; lead++)
             {
-                GBToBig5[lead - 129] = new byte[512];
+                GB2312_Convert_Big5[lead - 129] = new byte[512];
                 for (int trail = 0; trail < 256; trail++)
                 {
                     byte[] pair = { (byte)lead, (byte)trail };
                     // 繁轉簡: 有簡體字時用簡體字, 否則用原字; 結果不在 GB2312 內的字不列入 (Mono 的 936 是 GBK)
                     byte[] gbPair = Recode(big5, gb, pair, toSimplified);
-                    if (IsGB2312(gbPair) && row < 13502)
+                    if (IsGB2312(gbPair) && row < Big5_Convert_GB2312.GetLength(0))
                     {
-                        Big5ToGB[row, 0] = (ushort)(lead << 8 | trail);
-                        Big5ToGB[row++, 1] = (ushort)(gbPair[0] << 8 | gbPair[1]);
+                        Big5_Convert_GB2312[row, 0] = (ushort)(lead << 8 | trail);
+                        Big5_Convert_GB2312[row++, 1] = (ushort)(gbPair[0] << 8 | gbPair[1]);
                     }
                     // 簡轉繁: GB2312 的字有繁體字時用繁體字, 否則用原字; Big5 都沒有時為全形空白
                     byte[] big5Pair = IsGB2312(pair) ? Recode(gb, big5, pair, toTraditional) : null;
-                    Array.Copy(big5Pair ?? big5Space, 0, GBToBig5[lead - 129], trail * 2, 2);
+                    Array.Copy(big5Pair ?? big5Space, 0, GB2312_Convert_Big5[lead - 129], trail * 2, 2);
                 }
             }
-        }
-
-        public utility()
-        {
-            Big5_Convert_GB2313 = Big5ToGB;
-            AscII_S2T = GBToBig5;
         }
 
         /// <summary>兩字一對的字串轉為對照表</summary>

@@ -5,8 +5,8 @@ namespace IxriRa.CMS.Cmd
 {
     public partial class utility
     {
-        private ushort[,] Big5_Convert_GB2313;
-        private byte[][] AscII_S2T;
+        private static readonly ushort[,] Big5_Convert_GB2312 = new ushort[13502, 2];
+        private static readonly byte[][] GB2312_Convert_Big5 = new byte[126][];
 
         #region 轉換
         /// <summary>
@@ -63,15 +63,11 @@ namespace IxriRa.CMS.Cmd
         {
             Console.Write("{0}", Title);
 
-            byte[] tmp = new byte[inStrbyte.Length];
-            tmp = inStrbyte;
-            int intTmp = 0;
             // The range is start inclusive to end exclusive.
             for (int i = start; i < end; i++)
             {
-                intTmp = (inStrbyte[i] < 0) ? inStrbyte[i] + 256 : inStrbyte[i];
                 // "X" does not pad, so 0x0A prints as "A".
-                string tempS = String.Format("{0:X}", intTmp);
+                string tempS = String.Format("{0:X}", inStrbyte[i]);
                 Console.Write("{0}", tempS + " ");
             }
             Console.WriteLine();
@@ -134,8 +130,8 @@ namespace IxriRa.CMS.Cmd
                         // example, lead 0x81 with trail 0x40 reads row 0 at indexes 128 and 129.
                         S = (ushort)(S - 129);
                         S1 = (ushort)(S1 * 2);
-                        traditional[T++] = AscII_S2T[S][S1];
-                        traditional[T++] = AscII_S2T[S][S1 + 1];
+                        traditional[T++] = GB2312_Convert_Big5[S][S1];
+                        traditional[T++] = GB2312_Convert_Big5[S][S1 + 1];
                     }
                     else
                     {
@@ -189,13 +185,13 @@ namespace IxriRa.CMS.Cmd
                     big5Code = (ushort)(b[0] * 256 + b[1]);
                     // This is a linear scan of 13502 rows, and the first matching row wins. The
                     // simplified code is written high byte first.
-                    for (idx = 0; idx < 13502; idx++)
+                    for (idx = 0; idx < Big5_Convert_GB2312.GetLength(0); idx++)
                     {
-                        if (Big5_Convert_GB2313[idx, 0] == big5Code)
+                        if (Big5_Convert_GB2312[idx, 0] == big5Code)
                         {
                             isOverPage = true;
-                            chinaSimplified[Loc++] = (byte)((Big5_Convert_GB2313[idx, 1] >> 8) & 0xff);
-                            chinaSimplified[Loc++] = (byte)((Big5_Convert_GB2313[idx, 1]) & 0x00ff);
+                            chinaSimplified[Loc++] = (byte)((Big5_Convert_GB2312[idx, 1] >> 8) & 0xff);
+                            chinaSimplified[Loc++] = (byte)((Big5_Convert_GB2312[idx, 1]) & 0x00ff);
                             break;
                         }
                     }
