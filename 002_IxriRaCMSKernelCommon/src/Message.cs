@@ -36,7 +36,7 @@ namespace IxriRa.CMS.Kernel.Common
             public int AttachsCount = 0;
         }
 
-        private static void BulidSql(List<string> attachs, string targetUrl, ref StringBuilder sqlString, ref long attachSize, List<MySqlParameter> parameters)
+        private static void BuildSql(List<string> attachs, string targetUrl, ref StringBuilder sqlString, ref long attachSize, List<MySqlParameter> parameters)
         {
             string basePath = Path.GetFullPath(HttpContext.Current.Server.MapPath(targetUrl)).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
 
@@ -74,7 +74,7 @@ namespace IxriRa.CMS.Kernel.Common
             }
         }
 
-        private static void PorcessAddress(ref System.Net.Mail.MailMessage message, string option, string list, ref Dictionary<string, int> addressList)
+        private static void ProcessAddress(ref System.Net.Mail.MailMessage message, string option, string list, ref Dictionary<string, int> addressList)
         {
             if (list.Length == 0)
             {
@@ -184,7 +184,7 @@ namespace IxriRa.CMS.Kernel.Common
             List<MySqlParameter> attachParameters = new List<MySqlParameter>();
             if (attachsCount > 0)
             {
-                BulidSql(attachs.Split('|').ToList(), "/Upload", ref attachSql, ref attachSize, attachParameters);
+                BuildSql(attachs.Split('|').ToList(), "/Upload", ref attachSql, ref attachSize, attachParameters);
             }
 
             string sqlString1 = "";
@@ -267,9 +267,9 @@ namespace IxriRa.CMS.Kernel.Common
 
             Dictionary<string, int> addressList = new Dictionary<string, int>();
 
-            PorcessAddress(ref mail, "BCC", bcc, ref addressList);
-            PorcessAddress(ref mail, "CC", cc, ref addressList);
-            PorcessAddress(ref mail, "TO", receiver, ref addressList);
+            ProcessAddress(ref mail, "BCC", bcc, ref addressList);
+            ProcessAddress(ref mail, "CC", cc, ref addressList);
+            ProcessAddress(ref mail, "TO", receiver, ref addressList);
 
             if (readNotice == 1)
             {
@@ -308,8 +308,7 @@ namespace IxriRa.CMS.Kernel.Common
             }
             else
             {
-                string tempSubject = string.Format("=?UTF-8?B?{0}?=", Convert.ToBase64String(Encoding.UTF8.GetBytes(subject)));
-                mail.Subject = tempSubject;
+                mail.Subject = string.Format("=?UTF-8?B?{0}?=", Convert.ToBase64String(Encoding.UTF8.GetBytes(subject)));
             }
             mail.Body = content;
             mail.Priority = (System.Net.Mail.MailPriority)priority;
@@ -378,7 +377,7 @@ namespace IxriRa.CMS.Kernel.Common
                         {
                             try
                             {
-                                Tools.SendCommandToService("NewMsgWithContent@" + send.ToString().PadRight(8, '#') + "@" + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(subject)) + "@" + msgIdent.ToString() + "@" + body.ToString(), 0);
+                                Tools.SendCommandToService("NewMsgWithContent@" + send.PadRight(8, '#') + "@" + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(subject)) + "@" + msgIdent + "@" + body, 0);
                             }
                             catch (Exception Ex) { }
                         })).Start();
@@ -394,7 +393,7 @@ namespace IxriRa.CMS.Kernel.Common
                             {
                                 try
                                 {
-                                    Tools.SendCommandToService("NewMsgWithContent@" + send.ToString().PadRight(8, '#') + "@" + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(subject)) + "@" + msgIdent.ToString() + "@" + body.ToString(), 0);
+                                    Tools.SendCommandToService("NewMsgWithContent@" + send.PadRight(8, '#') + "@" + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(subject)) + "@" + msgIdent + "@" + body, 0);
                                 }
                                 catch (Exception Ex) { }
                             })).Start();

@@ -118,13 +118,13 @@ namespace IxriRa.CMS.Kernel.Common
         /// <summary>
         /// Same as ReceiveMsg, but the caller chooses the read timeout in milliseconds.
         /// </summary>
-        private static string ReceiveMsgWaitTimeout(TcpClient tmpTcpClient,int timeoutminisec)
+        private static string ReceiveMsgWaitTimeout(TcpClient tmpTcpClient,int timeoutMilliseconds)
         {
             string receiveMessage = string.Empty;
             Byte[] bytReceiveMessage = new Byte[tmpTcpClient.ReceiveBufferSize];
             int bCount = 0;
             NetworkStream ns = tmpTcpClient.GetStream();
-            ns.ReadTimeout = timeoutminisec;
+            ns.ReadTimeout = timeoutMilliseconds;
             if (ns.CanRead)
             {
                 // Every read is kept, and the whole reply is decoded at once, so a reply over
@@ -167,10 +167,9 @@ namespace IxriRa.CMS.Kernel.Common
                 {
                     //SendMsg 一次送一筆語法
                     //JSON 結構
-                    string rt = "";
                     // The JSON is built by plain concatenation, so id, Code or subCode containing
                     // a quote or backslash produces invalid JSON.
-                    rt = "{\"ID\":\"" + id + "\",\"ModelID\":\"" + Code + "\",\"ModelSubID\":\"" + subCode + "\"}";
+                    string rt = "{\"ID\":\"" + id + "\",\"ModelID\":\"" + Code + "\",\"ModelSubID\":\"" + subCode + "\"}";
                     SendMsg("{\"action\":\"linkNetwork\",\"data\":" + rt + "}", IOTMClient);
                     // The command is fire-and-forget: the socket is closed straight after writing,
                     // with no reply read.
@@ -212,16 +211,14 @@ namespace IxriRa.CMS.Kernel.Common
                 {
                     //SendMsg 一次送一筆語法
                     //JSON 結構
-                    string rt = "";
-                    rt = "{\"ID\":\"" + id + "\",\"ModelID\":\"" + Code + "\",\"ModelSubID\":\"" + subCode + "\"}";
+                    string rt = "{\"ID\":\"" + id + "\",\"ModelID\":\"" + Code + "\",\"ModelSubID\":\"" + subCode + "\"}";
                     SendMsg("{\"action\":\"linkStateQuery\",\"data\":" + rt + "}", IOTMClient);
                     // The 60000 ms timeout lets the device service take up to a minute to answer;
                     // a timeout surfaces through the catch below.
-                    string jsonresult = ReceiveMsgWaitTimeout(IOTMClient, 60000);
+                    result = ReceiveMsgWaitTimeout(IOTMClient, 60000);
 
                     IOTMClient.GetStream().Close();
                     IOTMClient.Close();
-                    result = jsonresult;
                 }
                 else
                 {
@@ -266,8 +263,7 @@ namespace IxriRa.CMS.Kernel.Common
                 {
                     //SendMsg 一次送一筆語法
                     //JSON 結構
-                    string rt = "";
-                    rt = "{\"ID\":\"" + id + "\",\"ModelID\":\"" + Code + "\",\"ModelSubID\":\"" + subCode + "\"}";
+                    string rt = "{\"ID\":\"" + id + "\",\"ModelID\":\"" + Code + "\",\"ModelSubID\":\"" + subCode + "\"}";
                     SendMsg("{\"action\":\"unlinkNetwork\",\"data\":" + rt + "}", IOTMClient);
                     IOTMClient.GetStream().Close();
                     IOTMClient.Close();
@@ -305,9 +301,8 @@ namespace IxriRa.CMS.Kernel.Common
                 {
                     //SendMsg 一次送一筆語法
                     //JSON 結構
-                    string rt = "";
                     string action = "";
-                    rt = "{\"ID\":\"" + id + "\",\"ModelID\":\"" + Code + "\",\"ModelSubID\":\"" + subCode + "\"}";
+                    string rt = "{\"ID\":\"" + id + "\",\"ModelID\":\"" + Code + "\",\"ModelSubID\":\"" + subCode + "\"}";
 
                     if (command == "turnon")
                         action = "{\"action\":\"TrunOn\",\"data\":" + rt + "}";

@@ -32,15 +32,12 @@ namespace IxriRa.CMS.Kernel.Common.UDPTools
         {
             IPEndPoint ipep = new IPEndPoint(IPAddress.Parse(this.Ip), this.Port);
             Socket so = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-            // This buffer is replaced by the serialized bytes before sending, so PackageBuffer has
-            // no effect on what is sent.
-            byte[] package = new byte[this.mPackageBuffer];
             BinaryFormatter bf = new BinaryFormatter();
             MemoryStream ms = new MemoryStream();
             // The data object must be [Serializable], and the receiver has to deserialize it with
             // BinaryFormatter.
             bf.Serialize(ms, data);
-            package = ms.ToArray();
+            byte[] package = ms.ToArray();
             so.SendTo(package, package.Length, SocketFlags.None, ipep);
             so.Close();
         }
