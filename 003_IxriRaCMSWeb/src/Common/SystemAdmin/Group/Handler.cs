@@ -158,9 +158,9 @@ namespace IxriRa.CMS.Web.Common.SystemAdmin.Group
                     expanded = true,
                     @checked = checkNode };
 
-                int hasChildren = allTree.Select("ParentIdent='" + row["Ident"] + "'").Count();
+                int childCount = allTree.Select("ParentIdent='" + row["Ident"] + "'").Count();
 
-                if (hasChildren > 0)
+                if (childCount > 0)
                     node.children = BuildTree(row["Ident"].ToString(), allTree, allPermission, permission);
 
                

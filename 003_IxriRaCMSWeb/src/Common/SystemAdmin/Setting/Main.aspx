@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="Main.aspx.Code.cs" Inherits="IxriRa.CMS.Web.Common.SystemAdmin.Setting.Main" %>
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="Main.aspx.cs" Inherits="IxriRa.CMS.Web.Common.SystemAdmin.Setting.Main" %>
 <!DOCTYPE html>
 <html>
 <head runat="server">

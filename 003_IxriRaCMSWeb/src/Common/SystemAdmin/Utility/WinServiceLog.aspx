@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="WinServiceLog.aspx.Code.cs" Inherits="IxriRa.CMS.Web.Common.SystemAdmin.Utility.WinServiceLog" %>
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="WinServiceLog.aspx.cs" Inherits="IxriRa.CMS.Web.Common.SystemAdmin.Utility.WinServiceLog" %>
 <!DOCTYPE html>
 <html>
 <head runat="server">
