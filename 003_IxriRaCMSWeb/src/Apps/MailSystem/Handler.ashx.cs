@@ -18,7 +18,7 @@ namespace IxriRa.CMS.Web.Apps.MailSystem
             string action = context.Request["action"];
             if (action != null)
             {
-                if (!(action == "GetAddrList"))
+                if (action != "GetAddrList")
                 {
                     if (action == "SaveUserMailInfo")
                     {

@@ -34,9 +34,9 @@ namespace IxriRa.CMS.Web.Common.DataSource
         {
             try
             {
-                string fileIdFiledName = context.Request["file_ident"];
+                string fileIdent = context.Request["file_ident"];
                 //如果请求的是zip文件
-                if (fileIdFiledName == "*")
+                if (fileIdent == "*")
                 {
                     string obj_ident = context.Request["obj_ident"];
                     string uploader_id = context.Request["uploader_id"];
@@ -80,7 +80,7 @@ namespace IxriRa.CMS.Web.Common.DataSource
                 }
                 else //否则判断为附件标识编号
                 {
-                    using (var dr = SqlHelper.ExecuteReader("SELECT file_name,url,md5 FROM system_attachment WHERE ident=@ident", false, new MySqlParameter[] { new MySqlParameter("@ident", fileIdFiledName) }))
+                    using (var dr = SqlHelper.ExecuteReader("SELECT file_name,url,md5 FROM system_attachment WHERE ident=@ident", false, new MySqlParameter[] { new MySqlParameter("@ident", fileIdent) }))
                     {
                         if (dr.Read())
                         {

@@ -122,7 +122,7 @@ namespace IxriRa.CMS.Web.Common.DMZ.Device
                 }
             }
 
-            string option = context.Request["option"].ToString().ToLower();
+            string option = context.Request["option"].ToLower();
 
             try
             {

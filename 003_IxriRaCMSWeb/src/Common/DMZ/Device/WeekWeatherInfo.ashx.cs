@@ -24,8 +24,7 @@ namespace IxriRa.CMS.Web.Common.DMZ.Device
                 request.Method = "GET";
                 using (var response = request.GetResponse())
                 {
-                    var responseStream = new StreamReader(response.GetResponseStream()).ReadToEnd();
-                    context.Response.Write(responseStream);
+                    context.Response.Write(new StreamReader(response.GetResponseStream()).ReadToEnd());
                 }
             }
             catch (Exception ex)
