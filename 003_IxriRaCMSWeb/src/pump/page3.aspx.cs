@@ -160,8 +160,7 @@ namespace IxriRa.CMS.Web.pump
                 int iyear = Convert.ToInt32(vdate.ToString("yyyy"));
                 int imonth = Convert.ToInt32(vdate.ToString("MM"));
                 int iday = Convert.ToInt32(vdate.ToString("dd"));
-                DateTime reg2 = new DateTime(iyear, imonth, iday, 23, 59, 59);
-                vdate = reg2;
+                vdate = new DateTime(iyear, imonth, iday, 23, 59, 59);
 
             }
 
@@ -210,10 +209,9 @@ namespace IxriRa.CMS.Web.pump
                 tbname.Add("總電(220V)");
 
                 //電度
-                int searchcount = 16;
-                double disco1 = 0;
-                double disco2 = 0;
-                double disco3 = 0;
+                double kwh1 = 0;
+                double kwh2 = 0;
+                double kwh3 = 0;
 
 
                 // Meter ids run from 1 to 18 with 10 and 18 skipped. That leaves 16 ids (1-9,
@@ -224,19 +222,19 @@ namespace IxriRa.CMS.Web.pump
 
                     // countkwh writes through ref, and its late-evening band adds to the third
                     // value. All three must therefore start at zero for each meter.
-                    disco1 = 0;
-                    disco2 = 0;
-                    disco3 = 0;
+                    kwh1 = 0;
+                    kwh2 = 0;
+                    kwh3 = 0;
                     if (i == 9 || i == 17)
                     {
                         continue;
                     }
 
-                    countkwh(vdate, (i + 1).ToString(), ref disco1, ref disco2, ref disco3);
+                    countkwh(vdate, (i + 1).ToString(), ref kwh1, ref kwh2, ref kwh3);
 
-                    lkwh.Add(Math.Round(disco1, 2));
-                    lkwh2.Add(Math.Round(disco2, 2));
-                    lkwh3.Add(Math.Round(disco3, 2));
+                    lkwh.Add(Math.Round(kwh1, 2));
+                    lkwh2.Add(Math.Round(kwh2, 2));
+                    lkwh3.Add(Math.Round(kwh3, 2));
 
                 }
 
@@ -264,8 +262,7 @@ namespace IxriRa.CMS.Web.pump
                 for (int i = 0; i < tbname.Count; i++)
                 {
 
-                    Object dd2 = chartData2[i];
-                    chartData.Add(dd2);
+                    chartData.Add(chartData2[i]);
                 }
 
 
@@ -1518,8 +1515,7 @@ namespace IxriRa.CMS.Web.pump
                 for (int i = reg1.Count - 1; i >= 0; i--)
                 {
 
-                    Object dd2 = chartData2[i];
-                    chartData.Add(dd2);
+                    chartData.Add(chartData2[i]);
                 }
 
 
@@ -1560,10 +1556,10 @@ namespace IxriRa.CMS.Web.pump
 
             }
 
-            string vdate = v1 + v2 + v3 + v4;
+            string flags = v1 + v2 + v3 + v4;
             // 寫入cookies 
             HttpCookie myCookie = new HttpCookie("page3ckboxdate");
-            myCookie.Value = vdate;
+            myCookie.Value = flags;
             myCookie.Expires = DateTime.Now.AddDays(2);
             Response.Cookies.Add(myCookie);
         }
@@ -1611,12 +1607,11 @@ namespace IxriRa.CMS.Web.pump
                     {
                         string vdate = myCookie.Value;
                         DateTime vdate2 = System.Convert.ToDateTime(vdate);
-                        DateTime vdate3 = System.Convert.ToDateTime(vdate);
 
                         // Example: chosen day the 15th gives the 15th of the previous month to the
                         // 15th. AddMonths clamps to the target month's last day, so the 31st goes
                         // back to the 30th or earlier.
-                        ExportCSV(Context, "TB_Energy", "範例機構用電趨勢", vdate3.AddMonths(-1).ToString("yyyy-MM-dd 00:00:00"), vdate2.ToString("yyyy-MM-dd 23:59:59"));
+                        ExportCSV(Context, "TB_Energy", "範例機構用電趨勢", vdate2.AddMonths(-1).ToString("yyyy-MM-dd 00:00:00"), vdate2.ToString("yyyy-MM-dd 23:59:59"));
 
 
                     }
@@ -1642,9 +1637,8 @@ namespace IxriRa.CMS.Web.pump
                     {
                         string vdate = myCookie.Value;
                         DateTime vdate2 = System.Convert.ToDateTime(vdate);
-                        DateTime vdate3 = System.Convert.ToDateTime(vdate);
 
-                        ExportCSV2(Context, "TB_Energy", "範例機構用電趨勢", vdate3.AddDays(-6).ToString("yyyy-MM-dd 00:00:00"), vdate2.ToString("yyyy-MM-dd 23:59:59"));
+                        ExportCSV2(Context, "TB_Energy", "範例機構用電趨勢", vdate2.AddDays(-6).ToString("yyyy-MM-dd 00:00:00"), vdate2.ToString("yyyy-MM-dd 23:59:59"));
 
 
                     }
@@ -1663,7 +1657,8 @@ namespace IxriRa.CMS.Web.pump
 
         /// <summary>
         /// Writes one CSV line per reading timestamp with each meter's F_Power value in its own
-        /// column and sends it as a download. The temp file is shared by name with ExportCSV.
+        /// column and sends it as a download. Each call writes its own temp file, named tableName
+        /// plus "_" and a new Guid.
         /// </summary>
         private void ExportCSV2(HttpContext context, String tableName, String functinname, String sdate, String edate)
         {
@@ -1690,14 +1685,14 @@ namespace IxriRa.CMS.Web.pump
                 {
                     isunix = true;
                 }
-                string ios = "/";
+                string sep = "/";
                 if (isunix)
-                    ios = "/";
+                    sep = "/";
                 else
-                    ios = "\\";
+                    sep = "\\";
 
-                string path2 = path + ios + tableName + "_" + Guid.NewGuid().ToString("N");
-                string path3 = "/tmp" + ios + tableName;
+                string path2 = path + sep + tableName + "_" + Guid.NewGuid().ToString("N");
+                string path3 = "/tmp" + sep + tableName;
 
                 try
                 {
@@ -1816,8 +1811,8 @@ namespace IxriRa.CMS.Web.pump
 
         /// <summary>
         /// Writes one CSV line per day with each meter's use that day and sends it as a download.
-        /// The server-side file is named tableName with no extension, and the browser file name is
-        /// functinname plus the current time.
+        /// The server-side file is named tableName plus "_" and a new Guid, with no extension, and
+        /// the browser file name is functinname plus the current time.
         /// </summary>
         private void ExportCSV(HttpContext context, String tableName, String functinname, String sdate, String edate)
         {
@@ -1841,14 +1836,14 @@ namespace IxriRa.CMS.Web.pump
                 {
                     isunix = true;
                 }
-                string ios = "/";
+                string sep = "/";
                 if (isunix)
-                    ios = "/";
+                    sep = "/";
                 else
-                    ios = "\\";
+                    sep = "\\";
 
-                string path2 = path + ios + tableName + "_" + Guid.NewGuid().ToString("N");
-                string path3 = "/tmp" + ios + tableName;
+                string path2 = path + sep + tableName + "_" + Guid.NewGuid().ToString("N");
+                string path3 = "/tmp" + sep + tableName;
 
                 try
                 {

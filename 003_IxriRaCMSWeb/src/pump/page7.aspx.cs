@@ -260,10 +260,7 @@ namespace IxriRa.CMS.Web.pump
                     HttpCookie cpage7_2 = System.Web.HttpContext.Current.Request.Cookies["p7eday"];
                     if (!string.IsNullOrEmpty(cpage7_2.Value.Trim()) && !string.IsNullOrEmpty(cpage7_1.Value.Trim()))
                     {
-                        string st1 = cpage7_1.Value;
-                        string st2 = cpage7_2.Value;
-
-                        ExportCSV(HttpContext.Current, "copdata", "COP趨勢", st1, st2);
+                        ExportCSV(HttpContext.Current, "copdata", "COP趨勢", cpage7_1.Value, cpage7_2.Value);
                     }
                 }
                 catch (Exception ex)
@@ -305,21 +302,21 @@ namespace IxriRa.CMS.Web.pump
                     isLinux = true;
                 }
 
-                String S2 = "/";
+                String sep = "/";
                 if (isLinux)
                 {
-                    S2 = "/";
+                    sep = "/";
                 }
                 else
                 {
-                    S2 = "\\";
+                    sep = "\\";
                 }
 
                 // Each export has files of its own: the database server may own the outfile, which
                 // this process then cannot delete, and INTO OUTFILE writes over no file.
-                String file = tempFolder + S2 + tableName + "_" + Guid.NewGuid().ToString("N");
+                String file = tempFolder + sep + tableName + "_" + Guid.NewGuid().ToString("N");
                 // The output path always starts with "/tmp"; on Windows it becomes "/tmp\copdata_...".
-                String outfile = "/tmp" + S2 + Path.GetFileName(file);
+                String outfile = "/tmp" + sep + Path.GetFileName(file);
 
                 try
                 {
@@ -399,18 +396,18 @@ namespace IxriRa.CMS.Web.pump
                     isLinux = true;
                 }
 
-                String S2 = "/";
+                String sep = "/";
                 if (isLinux)
                 {
-                    S2 = "/";
+                    sep = "/";
                 }
                 else
                 {
-                    S2 = "\\";
+                    sep = "\\";
                 }
 
-                String file = tempFolder + S2 + tableName + "_" + Guid.NewGuid().ToString("N");
-                String outfile = "/tmp" + S2 + Path.GetFileName(file);
+                String file = tempFolder + sep + tableName + "_" + Guid.NewGuid().ToString("N");
+                String outfile = "/tmp" + sep + Path.GetFileName(file);
 
                 try
                 {
@@ -468,7 +465,7 @@ namespace IxriRa.CMS.Web.pump
         public static List<Object> GetChartData2()
         {
             List<Object> chartData = new List<Object>();
-            Boolean kk1 = true;
+            Boolean noRowsRead = true;
 
             try
             {
@@ -479,8 +476,8 @@ namespace IxriRa.CMS.Web.pump
                 if (cpage7.Value == "page7")
                 {
                     HttpCookie cpage7_1 = System.Web.HttpContext.Current.Request.Cookies["p7day"];
-                    // With no start date, 8 zero rows are added. kk1 stays true, so the 61 filler
-                    // rows below follow them.
+                    // With no start date, 8 zero rows are added. noRowsRead stays true, so the 61
+                    // filler rows below follow them.
                     if (string.IsNullOrEmpty(cpage7_1.Value.Trim()))
                     {
                         for (int ii = 0; ii < 8; ii++)
@@ -507,18 +504,16 @@ namespace IxriRa.CMS.Web.pump
                             {
                                 while (sdr.Read())
                                 {
-                                    kk1 = false;
+                                    noRowsRead = false;
                                     // wdatetime goes out as text in the server's culture format;
                                     // cop keeps the database value.
-                                    object cc1 = new object[] { sdr[0].ToString(), sdr[1] };
-                                    chartData2.Add(cc1);
+                                    chartData2.Add(new object[] { sdr[0].ToString(), sdr[1] });
                                     iii++;
                                 }
                             }
                             for (int ii = iii - 1; ii > -1; ii--)
                             {
-                                object ccq1 = chartData2[ii];
-                                chartData.Add(ccq1);
+                                chartData.Add(chartData2[ii]);
                             }
                         }
                     }
@@ -534,18 +529,16 @@ namespace IxriRa.CMS.Web.pump
                     {
                         while (sdr.Read())
                         {
-                            kk1 = false;
-                            object cc1 = new object[] { sdr[0].ToString(), sdr[1] };
-                            chartData2.Add(cc1);
+                            noRowsRead = false;
+                            chartData2.Add(new object[] { sdr[0].ToString(), sdr[1] });
                         }
                     }
                     for (int ii = chartData2.Count - 1; ii > -1; ii--)
                     {
-                        object ccq1 = chartData2[ii];
-                        chartData.Add(ccq1);
+                        chartData.Add(chartData2[ii]);
                     }
                 }
-                if (kk1)
+                if (noRowsRead)
                 {
                     // When no row was read, 61 rows of ["0", 0] to ["60", 0] are added so the
                     // chart has data to draw.
@@ -579,15 +572,15 @@ namespace IxriRa.CMS.Web.pump
         protected void restate2()
         {
             Boolean ggk1 = true;
-            DateTime dayendddd;
+            DateTime yesterday;
             DateTime daynow;
-            DateTime daybeforee;
+            DateTime today;
 
             string scop1;
 
             daynow = System.DateTime.Today;
-            dayendddd = daynow.AddDays(-1);
-            daybeforee = System.DateTime.Today;
+            yesterday = daynow.AddDays(-1);
+            today = System.DateTime.Today;
 
 
 
@@ -606,7 +599,7 @@ namespace IxriRa.CMS.Web.pump
                 h1 = 0;
                 c1 = 0;
                 // Today runs from midnight to three minutes before now.
-                scop1 = "select AVG(hotoutc1),AVG(coldoutc1),MIN(watermeter) AS wmini,   MAX(watermeter) AS wmaxi,MIN(ckw4) AS minpckw4,   MAX(ckw4) AS maxpckw4  from pumplog where logdatetime between  '" + daybeforee.ToString("yyyy-MM-dd ") + "00:00:00' and '" + System.DateTime.Now.AddMinutes(-3).ToString("yyyy-MM-dd HH:mm:ss") + "' and wateradd is not null  and wateradd != 0 ";
+                scop1 = "select AVG(hotoutc1),AVG(coldoutc1),MIN(watermeter) AS wmini,   MAX(watermeter) AS wmaxi,MIN(ckw4) AS minpckw4,   MAX(ckw4) AS maxpckw4  from pumplog where logdatetime between  '" + today.ToString("yyyy-MM-dd ") + "00:00:00' and '" + System.DateTime.Now.AddMinutes(-3).ToString("yyyy-MM-dd HH:mm:ss") + "' and wateradd is not null  and wateradd != 0 ";
                 using (MySqlDataReader sdr = SqlHelper.ExecuteReader(scop1))
                 {
                     // AVG over no rows is NULL: today's averages then stay 0 and the pass goes on.
@@ -616,7 +609,7 @@ namespace IxriRa.CMS.Web.pump
                         c1 = double.Parse(sdr["AVG(coldoutc1)"].ToString());
                     }
                 }
-                scop1 = "select AVG(hotoutc1),AVG(coldoutc1),MIN(watermeter) AS wmini,   MAX(watermeter) AS wmaxi,MIN(ckw4) AS minpckw4,   MAX(ckw4) AS maxpckw4  from pumplog where logdatetime between  '" + daybeforee.ToString("yyyy-MM-dd ") + "00:00:00' and '" + System.DateTime.Now.AddMinutes(-3).ToString("yyyy-MM-dd HH:mm:ss") + "'  ";
+                scop1 = "select AVG(hotoutc1),AVG(coldoutc1),MIN(watermeter) AS wmini,   MAX(watermeter) AS wmaxi,MIN(ckw4) AS minpckw4,   MAX(ckw4) AS maxpckw4  from pumplog where logdatetime between  '" + today.ToString("yyyy-MM-dd ") + "00:00:00' and '" + System.DateTime.Now.AddMinutes(-3).ToString("yyyy-MM-dd HH:mm:ss") + "'  ";
                 using (MySqlDataReader sdr = SqlHelper.ExecuteReader(scop1))
                 {
                     if (sdr.Read() && !sdr.IsDBNull(2))
@@ -669,7 +662,7 @@ namespace IxriRa.CMS.Web.pump
                 q1 = 0;
                 // Yesterday runs from midnight yesterday to midnight today. BETWEEN includes both
                 // ends, so a row logged exactly at midnight also counts toward today.
-                scop1 = "select AVG(hotoutc1),AVG(coldoutc1),MIN(watermeter) AS wmini,   MAX(watermeter) AS wmaxi,MIN(ckw4) AS minpckw4,   MAX(ckw4) AS maxpckw4  from pumplog where logdatetime between  '" + dayendddd.ToString("yyyy-MM-dd ") + "00:00:00' and '" + daynow.ToString("yyyy-MM-dd ") + "00:00:00'   and wateradd is not null  and wateradd != 0 ";
+                scop1 = "select AVG(hotoutc1),AVG(coldoutc1),MIN(watermeter) AS wmini,   MAX(watermeter) AS wmaxi,MIN(ckw4) AS minpckw4,   MAX(ckw4) AS maxpckw4  from pumplog where logdatetime between  '" + yesterday.ToString("yyyy-MM-dd ") + "00:00:00' and '" + daynow.ToString("yyyy-MM-dd ") + "00:00:00'   and wateradd is not null  and wateradd != 0 ";
                 using (MySqlDataReader sdr = SqlHelper.ExecuteReader(scop1))
                 {
                     if (sdr.Read())
@@ -678,7 +671,7 @@ namespace IxriRa.CMS.Web.pump
                         q1 = double.Parse(sdr["AVG(coldoutc1)"].ToString());
                     }
                 }
-                scop1 = "select AVG(hotoutc1),AVG(coldoutc1),MIN(watermeter) AS wmini,   MAX(watermeter) AS wmaxi,MIN(ckw4) AS minpckw4,   MAX(ckw4) AS maxpckw4  from pumplog where logdatetime between  '" + dayendddd.ToString("yyyy-MM-dd ") + "00:00:00' and '" + daynow.ToString("yyyy-MM-dd ") + "00:00:00'  ";
+                scop1 = "select AVG(hotoutc1),AVG(coldoutc1),MIN(watermeter) AS wmini,   MAX(watermeter) AS wmaxi,MIN(ckw4) AS minpckw4,   MAX(ckw4) AS maxpckw4  from pumplog where logdatetime between  '" + yesterday.ToString("yyyy-MM-dd ") + "00:00:00' and '" + daynow.ToString("yyyy-MM-dd ") + "00:00:00'  ";
                 using (MySqlDataReader sdr = SqlHelper.ExecuteReader(scop1))
                 {
                     if (sdr.Read())
@@ -698,11 +691,11 @@ namespace IxriRa.CMS.Web.pump
                 // 2024-02-01, and in January it gives December of the previous year.
                 daynow = System.DateTime.Parse(daynow.ToString("yyyy-MM-01 "));
                 daynow = daynow.AddMonths(-1);
-                string nowbbb555 = daynow.ToString("yyyy-MM-dd ");
+                string lastMonthStart = daynow.ToString("yyyy-MM-dd ");
 
                 // Last month takes its averages and deltas from one query over all rows, without
                 // the wateradd filter the other periods apply to temperatures.
-                scop1 = "select AVG(hotoutc1),AVG(coldoutc1),MIN(watermeter) AS wmini,   MAX(watermeter) AS wmaxi,MIN(ckw4) AS minpckw4,   MAX(ckw4) AS maxpckw4  from pumplog where logdatetime between  '" + nowbbb555 + "00:00:00' and '" + System.DateTime.Now.ToString("yyyy-MM-01 ") + "00:00:00' ";
+                scop1 = "select AVG(hotoutc1),AVG(coldoutc1),MIN(watermeter) AS wmini,   MAX(watermeter) AS wmaxi,MIN(ckw4) AS minpckw4,   MAX(ckw4) AS maxpckw4  from pumplog where logdatetime between  '" + lastMonthStart + "00:00:00' and '" + System.DateTime.Now.ToString("yyyy-MM-01 ") + "00:00:00' ";
                 using (MySqlDataReader sdr = SqlHelper.ExecuteReader(scop1))
                 {
                     if (sdr.Read())
