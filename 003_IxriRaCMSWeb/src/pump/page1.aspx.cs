@@ -103,7 +103,7 @@ namespace IxriRa.CMS.Web.pump
             // The rate season comes from vdate's own year. The higher-rate set applies from 1 June
             // 00:00 up to, but not including, 1 October 00:00.
             int yearint = Convert.ToInt32(vdate.ToString("yyyy"));
-            bool ByYearb = false;
+            bool isSummer = false;
             DateTime mindate = new DateTime(yearint, 6, 1, 0, 0, 0);
             DateTime maxdate = new DateTime(yearint, 10, 1, 0, 0, 0);
 
@@ -113,7 +113,7 @@ namespace IxriRa.CMS.Web.pump
             // Saturday, and 11 the whole of Sunday.
             if (vdate >= mindate && vdate < maxdate)
             {
-                ByYearb = true;
+                isSummer = true;
             }
 
             int increaseint = 0;
@@ -164,7 +164,7 @@ namespace IxriRa.CMS.Web.pump
                             {
                                 if (moneyr.Read())
                                 {
-                                    if (ByYearb)
+                                    if (isSummer)
                                         moneyperkwh = Convert.ToDouble(moneyr["txt1_11"].ToString());
                                     else
                                         moneyperkwh = Convert.ToDouble(moneyr["txt2_11"].ToString());
@@ -212,7 +212,7 @@ namespace IxriRa.CMS.Web.pump
                             {
                                 if (moneyr.Read())
                                 {
-                                    if (ByYearb)
+                                    if (isSummer)
                                         moneyperkwh = double.Parse(moneyr["txt1_8"].ToString());
                                     else
                                         moneyperkwh = double.Parse(moneyr["txt2_8"].ToString());
@@ -255,7 +255,7 @@ namespace IxriRa.CMS.Web.pump
                             {
                                 if (moneyr.Read())
                                 {
-                                    if (ByYearb)
+                                    if (isSummer)
                                         moneyperkwh = double.Parse(moneyr["txt1_9"].ToString());
                                     else
                                         moneyperkwh = double.Parse(moneyr["txt2_9"].ToString());
@@ -294,7 +294,7 @@ namespace IxriRa.CMS.Web.pump
                             {
                                 if (moneyr.Read())
                                 {
-                                    if (ByYearb)
+                                    if (isSummer)
                                         moneyperkwh = double.Parse(moneyr["txt1_10"].ToString());
                                     else
                                         moneyperkwh = double.Parse(moneyr["txt2_10"].ToString());
@@ -339,7 +339,7 @@ namespace IxriRa.CMS.Web.pump
                                 {
                                     if (moneyr.Read())
                                     {
-                                        if (ByYearb)
+                                        if (isSummer)
                                             moneyperkwh = double.Parse(moneyr["txt1_5"].ToString());
                                         else
                                             moneyperkwh = double.Parse(moneyr["txt2_5"].ToString());
@@ -379,7 +379,7 @@ namespace IxriRa.CMS.Web.pump
                                 {
                                     if (moneyr.Read())
                                     {
-                                        if (ByYearb)
+                                        if (isSummer)
                                             moneyperkwh = double.Parse(moneyr["txt1_6"].ToString());
                                         else
                                             moneyperkwh = double.Parse(moneyr["txt2_6"].ToString());
@@ -420,7 +420,7 @@ namespace IxriRa.CMS.Web.pump
                                 {
                                     if (moneyr.Read())
                                     {
-                                        if (ByYearb)
+                                        if (isSummer)
                                             moneyperkwh = double.Parse(moneyr["txt1_7"].ToString());
                                         else
                                             moneyperkwh = double.Parse(moneyr["txt2_7"].ToString());
@@ -629,22 +629,22 @@ namespace IxriRa.CMS.Web.pump
             int bnt16_int = countmoney(timein23, "16");
 
             //今天截止目前與昨天全天的差額
-            ar1.Text = getsing(nt1_int - bnt1_int) ;
-            ar2.Text = getsing(nt2_int - bnt2_int) ;
-            ar3.Text = getsing(nt3_int - bnt3_int) ;
-            ar4.Text = getsing(nt4_int - bnt4_int) ;
-            ar5.Text = getsing(nt5_int - bnt5_int) ;
-            ar6.Text = getsing(nt6_int - bnt6_int) ;
-            ar7.Text = getsing(nt7_int - bnt7_int) ;
-            ar8.Text = getsing(nt8_int - bnt8_int) ;
-            ar9.Text = getsing(nt9_int - bnt9_int) ;
-            ar10.Text = getsing(nt10_int - bnt10_int) ;
-            ar11.Text = getsing(nt11_int - bnt11_int) ;
-            ar12.Text = getsing(nt12_int - bnt12_int) ;
-            ar13.Text = getsing(nt13_int - bnt13_int) ;
-            ar14.Text = getsing(nt14_int - bnt14_int) ;
-            ar15.Text = getsing(nt15_int - bnt15_int) ;
-            ar16.Text = getsing(nt16_int - bnt16_int);
+            ar1.Text = getsign(nt1_int - bnt1_int) ;
+            ar2.Text = getsign(nt2_int - bnt2_int) ;
+            ar3.Text = getsign(nt3_int - bnt3_int) ;
+            ar4.Text = getsign(nt4_int - bnt4_int) ;
+            ar5.Text = getsign(nt5_int - bnt5_int) ;
+            ar6.Text = getsign(nt6_int - bnt6_int) ;
+            ar7.Text = getsign(nt7_int - bnt7_int) ;
+            ar8.Text = getsign(nt8_int - bnt8_int) ;
+            ar9.Text = getsign(nt9_int - bnt9_int) ;
+            ar10.Text = getsign(nt10_int - bnt10_int) ;
+            ar11.Text = getsign(nt11_int - bnt11_int) ;
+            ar12.Text = getsign(nt12_int - bnt12_int) ;
+            ar13.Text = getsign(nt13_int - bnt13_int) ;
+            ar14.Text = getsign(nt14_int - bnt14_int) ;
+            ar15.Text = getsign(nt15_int - bnt15_int) ;
+            ar16.Text = getsign(nt16_int - bnt16_int);
 
             // The difference between today-so-far and all of yesterday is split in two: ar* shows
             // the sign and ntl* the size. For example, today 120 and yesterday 300 give "-" and
@@ -669,10 +669,10 @@ namespace IxriRa.CMS.Web.pump
         /// <summary>
         /// Returns only a sign character. Zero counts as "+".
         /// </summary>
-        protected string getsing(int inputDT)
+        protected string getsign(int difference)
         {
             string signstr = "+";
-            if (inputDT < 0)
+            if (difference < 0)
             {
                 signstr = "-";
             }

@@ -100,69 +100,69 @@ namespace IxriRa.CMS.Web.pump
                 DropDownList1.Items.Clear();
                 DropDownList6.Items.Clear();
                 // The year lists run from 50 years before to 50 years after the current year, 101
-                // entries in all. For a current year Y the items are Y-50 through Y+50, and int1
+                // entries in all. For a current year Y the items are Y-50 through Y+50, and year
                 // is put back to Y after the loop.
-                int int1 = Convert.ToInt32(DateTime.Now.ToString("yyyy"));
-                int1 -= 50;
-                for (int int2 = int1; int2 <= (int1 + 100); int2++)
+                int year = Convert.ToInt32(DateTime.Now.ToString("yyyy"));
+                year -= 50;
+                for (int i = year; i <= (year + 100); i++)
                 {
-                    DropDownList1.Items.Add(int2.ToString());
-                    DropDownList6.Items.Add(int2.ToString());
+                    DropDownList1.Items.Add(i.ToString());
+                    DropDownList6.Items.Add(i.ToString());
                 }
-                int1 += 50;
-                DropDownList1.SelectedValue = int1.ToString();
-                DropDownList6.SelectedValue = int1.ToString();
+                year += 50;
+                DropDownList1.SelectedValue = year.ToString();
+                DropDownList6.SelectedValue = year.ToString();
 
                 DropDownList2.Items.Clear();
                 DropDownList7.Items.Clear();
-                for (int int2 = 1; int2 < 13; int2++)
+                for (int i = 1; i < 13; i++)
                 {
-                    DropDownList2.Items.Add(int2.ToString());
-                    DropDownList7.Items.Add(int2.ToString());
+                    DropDownList2.Items.Add(i.ToString());
+                    DropDownList7.Items.Add(i.ToString());
                 }
                 // Values are turned back into ints so they carry no leading zero and match the
                 // unpadded list items. Setting SelectedValue to "03" would find no item and throw
                 // ArgumentOutOfRangeException.
-                int int3 = Convert.ToInt32(DateTime.Now.ToString("MM"));
-                DropDownList2.SelectedValue = int3.ToString();
-                DropDownList7.SelectedValue = int3.ToString();
+                int month = Convert.ToInt32(DateTime.Now.ToString("MM"));
+                DropDownList2.SelectedValue = month.ToString();
+                DropDownList7.SelectedValue = month.ToString();
 
                 DropDownList4.Items.Clear();
                 DropDownList9.Items.Clear();
-                for (int int2 = 0; int2 < 24; int2++)
+                for (int i = 0; i < 24; i++)
                 {
-                    DropDownList4.Items.Add(int2.ToString());
-                    DropDownList9.Items.Add(int2.ToString());
+                    DropDownList4.Items.Add(i.ToString());
+                    DropDownList9.Items.Add(i.ToString());
                 }
-                int int4 = Convert.ToInt32(DateTime.Now.ToString("HH"));
-                DropDownList4.SelectedValue = int4.ToString();
-                DropDownList9.SelectedValue = int4.ToString();
+                int hour = Convert.ToInt32(DateTime.Now.ToString("HH"));
+                DropDownList4.SelectedValue = hour.ToString();
+                DropDownList9.SelectedValue = hour.ToString();
 
                 DropDownList5.Items.Clear();
                 DropDownList10.Items.Clear();
-                for (int int2 = 0; int2 < 60; int2++)
+                for (int i = 0; i < 60; i++)
                 {
-                    DropDownList5.Items.Add(int2.ToString());
-                    DropDownList10.Items.Add(int2.ToString());
+                    DropDownList5.Items.Add(i.ToString());
+                    DropDownList10.Items.Add(i.ToString());
                 }
-                int int5 = Convert.ToInt32(DateTime.Now.ToString("mm"));
-                DropDownList5.SelectedValue = int5.ToString();
-                DropDownList10.SelectedValue = int5.ToString();
+                int minute = Convert.ToInt32(DateTime.Now.ToString("mm"));
+                DropDownList5.SelectedValue = minute.ToString();
+                DropDownList10.SelectedValue = minute.ToString();
 
                 DropDownList3.Items.Clear();
                 DropDownList8.Items.Clear();
-                int int6 = Convert.ToInt32(DateTime.Now.ToString("dd"));
+                int day = Convert.ToInt32(DateTime.Now.ToString("dd"));
                 // The day lists follow the current month's length, e.g. 29 in February of a leap
                 // year. Index1_Changed and Index2_Changed rebuild them when the year or month
                 // changes.
-                int int7 = DateTime.DaysInMonth(int1, int3);
-                for (int int2 = 1; int2 <= int7; int2++)
+                int daysInMonth = DateTime.DaysInMonth(year, month);
+                for (int i = 1; i <= daysInMonth; i++)
                 {
-                    DropDownList3.Items.Add(int2.ToString());
-                    DropDownList8.Items.Add(int2.ToString());
+                    DropDownList3.Items.Add(i.ToString());
+                    DropDownList8.Items.Add(i.ToString());
                 }
-                DropDownList3.SelectedValue = int6.ToString();
-                DropDownList8.SelectedValue = int6.ToString();
+                DropDownList3.SelectedValue = day.ToString();
+                DropDownList8.SelectedValue = day.ToString();
             }
 
 
@@ -178,21 +178,21 @@ namespace IxriRa.CMS.Web.pump
         /// </summary>
         protected void Index1_Changed(object sender, EventArgs e)
         {
-            string str1 = DropDownList3.SelectedValue;
-            int int1 = DateTime.DaysInMonth(Convert.ToInt32(DropDownList1.SelectedValue), Convert.ToInt32(DropDownList2.SelectedValue));
+            string selectedDay = DropDownList3.SelectedValue;
+            int daysInMonth = DateTime.DaysInMonth(Convert.ToInt32(DropDownList1.SelectedValue), Convert.ToInt32(DropDownList2.SelectedValue));
             DropDownList3.Items.Clear();
-            for (int int2 = 1; int2 <= int1; int2++)
+            for (int i = 1; i <= daysInMonth; i++)
             {
-                DropDownList3.Items.Add(int2.ToString());
+                DropDownList3.Items.Add(i.ToString());
             }
-            int int3 = Convert.ToInt32(str1);
-            if (int3 <= int1)
+            int day = Convert.ToInt32(selectedDay);
+            if (day <= daysInMonth)
             {
-                DropDownList3.SelectedValue = str1;
+                DropDownList3.SelectedValue = selectedDay;
             }
             else
             {
-                DropDownList3.SelectedValue = int1.ToString();
+                DropDownList3.SelectedValue = daysInMonth.ToString();
             }
         }
 
@@ -201,21 +201,21 @@ namespace IxriRa.CMS.Web.pump
         /// </summary>
         protected void Index2_Changed(object sender, EventArgs e)
         {
-            string str1 = DropDownList8.SelectedValue;
-            int int1 = DateTime.DaysInMonth(Convert.ToInt32(DropDownList6.SelectedValue), Convert.ToInt32(DropDownList7.SelectedValue));
+            string selectedDay = DropDownList8.SelectedValue;
+            int daysInMonth = DateTime.DaysInMonth(Convert.ToInt32(DropDownList6.SelectedValue), Convert.ToInt32(DropDownList7.SelectedValue));
             DropDownList8.Items.Clear();
-            for (int int2 = 1; int2 <= int1; int2++)
+            for (int i = 1; i <= daysInMonth; i++)
             {
-                DropDownList8.Items.Add(int2.ToString());
+                DropDownList8.Items.Add(i.ToString());
             }
-            int int3 = Convert.ToInt32(str1);
-            if (int3 <= int1)
+            int day = Convert.ToInt32(selectedDay);
+            if (day <= daysInMonth)
             {
-                DropDownList8.SelectedValue = str1;
+                DropDownList8.SelectedValue = selectedDay;
             }
             else
             {
-                DropDownList8.SelectedValue = int1.ToString();
+                DropDownList8.SelectedValue = daysInMonth.ToString();
             }
         }
 
@@ -258,9 +258,9 @@ namespace IxriRa.CMS.Web.pump
         protected void datestart_click(object sender, EventArgs e)
         {
             HttpCookie myCookie3 = new HttpCookie("p6day");
-            string str1 = DropDownList1.SelectedValue + "-" + DropDownList2.SelectedValue + "-" + DropDownList3.SelectedValue + " ";
-            str1 += DropDownList4.SelectedValue + ":" + DropDownList5.SelectedValue + ":00";
-            myCookie3.Value = str1;
+            string startdate = DropDownList1.SelectedValue + "-" + DropDownList2.SelectedValue + "-" + DropDownList3.SelectedValue + " ";
+            startdate += DropDownList4.SelectedValue + ":" + DropDownList5.SelectedValue + ":00";
+            myCookie3.Value = startdate;
             myCookie3.Expires = System.DateTime.Now.AddDays(60);
             Response.Cookies.Add(myCookie3);
         }
@@ -268,9 +268,9 @@ namespace IxriRa.CMS.Web.pump
         protected void dateend_click(object sender, EventArgs e)
         {
             HttpCookie myCookie3 = new HttpCookie("p6eday");
-            string str1 = DropDownList6.SelectedValue + "-" + DropDownList7.SelectedValue + "-" + DropDownList8.SelectedValue + " ";
-            str1 += DropDownList9.SelectedValue + ":" + DropDownList10.SelectedValue + ":00";
-            myCookie3.Value = str1;
+            string enddate = DropDownList6.SelectedValue + "-" + DropDownList7.SelectedValue + "-" + DropDownList8.SelectedValue + " ";
+            enddate += DropDownList9.SelectedValue + ":" + DropDownList10.SelectedValue + ":00";
+            myCookie3.Value = enddate;
             myCookie3.Expires = System.DateTime.Now.AddDays(60);
             Response.Cookies.Add(myCookie3);
         }
@@ -278,16 +278,16 @@ namespace IxriRa.CMS.Web.pump
 
         protected void lbee_click(object sender, EventArgs e)
         {
-            string str1 = DropDownList1.SelectedValue + "-" + DropDownList2.SelectedValue + "-" + DropDownList3.SelectedValue + " ";
-            str1 += DropDownList4.SelectedValue + ":" + DropDownList5.SelectedValue + ":00";
-            string str2 = DropDownList6.SelectedValue + "-" + DropDownList7.SelectedValue + "-" + DropDownList8.SelectedValue + " ";
-            str2 += DropDownList9.SelectedValue + ":" + DropDownList10.SelectedValue + ":00";
-            DateTime d1 = Convert.ToDateTime(str1);
-            DateTime d2 = Convert.ToDateTime(str2);
-            double double1 = (d2 - d1).TotalDays;
+            string startdate = DropDownList1.SelectedValue + "-" + DropDownList2.SelectedValue + "-" + DropDownList3.SelectedValue + " ";
+            startdate += DropDownList4.SelectedValue + ":" + DropDownList5.SelectedValue + ":00";
+            string enddate = DropDownList6.SelectedValue + "-" + DropDownList7.SelectedValue + "-" + DropDownList8.SelectedValue + " ";
+            enddate += DropDownList9.SelectedValue + ":" + DropDownList10.SelectedValue + ":00";
+            DateTime d1 = Convert.ToDateTime(startdate);
+            DateTime d2 = Convert.ToDateTime(enddate);
+            double days = (d2 - d1).TotalDays;
             // TotalDays is fractional, so exactly seven days passes and seven days plus one minute
             // is rejected.
-            if (double1 > 7)
+            if (days > 7)
             {
                 HttpContext.Current.Response.Write("<script language=javascript>alert('查詢日期不能超過七天');</script>");
             }
@@ -299,10 +299,10 @@ namespace IxriRa.CMS.Web.pump
                 // The page6 cookie tells GetChartData2 which query to run. "page6" selects raw
                 // rows, "page6dd" selects daily averages, and anything else selects the latest 60
                 // rows.
-                HttpCookie myCookie12f4 = new HttpCookie("page6");
-                myCookie12f4.Value = Server.UrlEncode("page6");
-                myCookie12f4.Expires = System.DateTime.Now.AddDays(2);
-                Response.Cookies.Add(myCookie12f4);
+                HttpCookie myCookie12 = new HttpCookie("page6");
+                myCookie12.Value = Server.UrlEncode("page6");
+                myCookie12.Expires = System.DateTime.Now.AddDays(2);
+                Response.Cookies.Add(myCookie12);
 
 
 
@@ -310,12 +310,12 @@ namespace IxriRa.CMS.Web.pump
                 // without zero padding, which Convert.ToDateTime reads back. It lasts 60 days,
                 // while the page6 cookie lasts two.
                 HttpCookie myCookie3 = new HttpCookie("p6day");
-                myCookie3.Value = str1;
+                myCookie3.Value = startdate;
                 myCookie3.Expires = System.DateTime.Now.AddDays(60);
                 Response.Cookies.Add(myCookie3);
 
                 HttpCookie myCookie4 = new HttpCookie("p6eday");
-                myCookie4.Value = str2;
+                myCookie4.Value = enddate;
                 myCookie4.Expires = System.DateTime.Now.AddDays(60);
                 Response.Cookies.Add(myCookie4);
 
@@ -339,16 +339,16 @@ namespace IxriRa.CMS.Web.pump
 
         protected void lbdd_click(object sender, EventArgs e)
         {
-            string str1 = DropDownList1.SelectedValue + "-" + DropDownList2.SelectedValue + "-" + DropDownList3.SelectedValue + " ";
-            str1 += DropDownList4.SelectedValue + ":" + DropDownList5.SelectedValue + ":00";
-            string str2 = DropDownList6.SelectedValue + "-" + DropDownList7.SelectedValue + "-" + DropDownList8.SelectedValue + " ";
-            str2 += DropDownList9.SelectedValue + ":" + DropDownList10.SelectedValue + ":00";
+            string startdate = DropDownList1.SelectedValue + "-" + DropDownList2.SelectedValue + "-" + DropDownList3.SelectedValue + " ";
+            startdate += DropDownList4.SelectedValue + ":" + DropDownList5.SelectedValue + ":00";
+            string enddate = DropDownList6.SelectedValue + "-" + DropDownList7.SelectedValue + "-" + DropDownList8.SelectedValue + " ";
+            enddate += DropDownList9.SelectedValue + ":" + DropDownList10.SelectedValue + ":00";
 
-            DateTime d1 = Convert.ToDateTime(str1);
-            DateTime d2 = Convert.ToDateTime(str2);
-            double double1 = (d2 - d1).TotalDays;
+            DateTime d1 = Convert.ToDateTime(startdate);
+            DateTime d2 = Convert.ToDateTime(enddate);
+            double days = (d2 - d1).TotalDays;
             // The daily view allows up to 31 days. As above, exactly 31.0 days passes.
-            if (double1 > 31)
+            if (days > 31)
             {
                 HttpContext.Current.Response.Write("<script language=javascript>alert('查詢日期不能超過三十一天');</script>");
             }
@@ -366,12 +366,12 @@ namespace IxriRa.CMS.Web.pump
 
 
                 HttpCookie myCookie3 = new HttpCookie("p6day");
-                myCookie3.Value = str1;
+                myCookie3.Value = startdate;
                 myCookie3.Expires = System.DateTime.Now.AddDays(60);
                 Response.Cookies.Add(myCookie3);
 
                 HttpCookie myCookie4 = new HttpCookie("p6eday");
-                myCookie4.Value = str2;
+                myCookie4.Value = enddate;
                 myCookie4.Expires = System.DateTime.Now.AddDays(60);
                 Response.Cookies.Add(myCookie4);
 
@@ -389,17 +389,6 @@ namespace IxriRa.CMS.Web.pump
             // the daily view from lbdd_click. Anything else is the raw-range view from lbee_click.
             if (ss1.ImageUrl == "img/50.png" && ss3.ImageUrl == "img/60.png")
             {
-                string str1 = System.DateTime.Now.ToString("yyyy-MM-dd ");
-                string strDateTime = DateTime.Now.ToString("HH");
-
-                Int16 intA = Convert.ToInt16(strDateTime);
-                if (intA >= 24)
-                {
-                    intA = 0;
-                }
-                string d1 = str1 + intA.ToString() + ":00:00";
-                string d2 = str1 + (intA + 1).ToString() + ":00:00";
-
                 ExportCSV2(this.Context, "pumplog", "溫度趨勢");
 
 
@@ -422,9 +411,9 @@ namespace IxriRa.CMS.Web.pump
                         string d2 = httpCookie2.Value;
                         DateTime t1 = Convert.ToDateTime(d1);
                         DateTime t2 = Convert.ToDateTime(d2);
-                        double double1 = (t2 - t1).TotalDays;
+                        double days = (t2 - t1).TotalDays;
 
-                        if (double1 > 31)
+                        if (days > 31)
                         {
                             HttpContext.Current.Response.Write("<script language=javascript>alert('查詢日期不能超過三十一天');</script>");
                         }
@@ -450,10 +439,10 @@ namespace IxriRa.CMS.Web.pump
                         string d2 = httpCookie2.Value;
                         DateTime t1 = Convert.ToDateTime(d1);
                         DateTime t2 = Convert.ToDateTime(d2);
-                        double double1 = (t2 - t1).TotalDays;
+                        double days = (t2 - t1).TotalDays;
                         // This is the same recheck, with the seven-day limit of the raw-range
                         // view.
-                        if (double1 > 7)
+                        if (days > 7)
                         {
                             HttpContext.Current.Response.Write("<script language=javascript>alert('查詢日期不能超過七天');</script>");
                         }
@@ -470,7 +459,7 @@ namespace IxriRa.CMS.Web.pump
 
         }
 
-        private void ExportCSV2(HttpContext context, string tableName, string functinname)
+        private void ExportCSV2(HttpContext context, string tableName, string functionname)
         {
             try
             {
@@ -484,10 +473,10 @@ namespace IxriRa.CMS.Web.pump
                     }
                 }
                 catch (Exception ex) { }
-                // isWinOS ends false when the OS string contains "window". That makes sep a
-                // backslash on Windows and a forward slash elsewhere. The "/tmp" prefix keeps its
-                // forward slash either way.
-                bool isWinOS = true;
+                // isLinux is true unless the OS string contains "window" (it also stays true if the
+                // OS string cannot be read). That makes sep a backslash on Windows and a forward
+                // slash elsewhere. The "/tmp" prefix keeps its forward slash either way.
+                bool isLinux = true;
                 try
                 {
                     string os = Environment.OSVersion.VersionString;
@@ -495,21 +484,21 @@ namespace IxriRa.CMS.Web.pump
                     bool isContainWindow = os.ToLower().Contains("window");
                     if (isContainWindow)
                     {
-                        isWinOS = false;
+                        isLinux = false;
                     }
                     else
                     {
-                        isWinOS = true;
+                        isLinux = true;
                     }
 
                 }
                 catch
                 {
-                    isWinOS = true;
+                    isLinux = true;
                 }
 
                 string sep = "/";
-                if (isWinOS)
+                if (isLinux)
                 {
                     sep = "/";
                 }
@@ -556,9 +545,9 @@ namespace IxriRa.CMS.Web.pump
 
 
                 context.Response.ContentType = "application/download";
-                // The download name has the form <functinname>_yyyyMMdd-HHmmss.csv, so two exports
+                // The download name has the form <functionname>_yyyyMMdd-HHmmss.csv, so two exports
                 // in the same second get the same name.
-                context.Response.AddHeader("Content-Disposition", "attachment;   filename=" + functinname + "_" + System.DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".csv;");
+                context.Response.AddHeader("Content-Disposition", "attachment;   filename=" + functionname + "_" + System.DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".csv;");
                 context.Response.TransmitFile(tempFilename);
                 context.Response.Flush();
                 // Mono now and then renders the page after End all the same: keep it out of the file.
@@ -574,7 +563,7 @@ namespace IxriRa.CMS.Web.pump
             }
         }
 
-        private void ExportCSV(HttpContext context, string tableName, string functinname, string sdate, string edate)
+        private void ExportCSV(HttpContext context, string tableName, string functionname, string sdate, string edate)
         {
             try
             {
@@ -588,7 +577,7 @@ namespace IxriRa.CMS.Web.pump
                     }
                 }
                 catch (Exception ex) { }
-                bool isWinOS = true;
+                bool isLinux = true;
                 try
                 {
                     string os = Environment.OSVersion.VersionString;
@@ -596,21 +585,21 @@ namespace IxriRa.CMS.Web.pump
                     bool isContainWindow = os.ToLower().Contains("window");
                     if (isContainWindow)
                     {
-                        isWinOS = false;
+                        isLinux = false;
                     }
                     else
                     {
-                        isWinOS = true;
+                        isLinux = true;
                     }
 
                 }
                 catch
                 {
-                    isWinOS = true;
+                    isLinux = true;
                 }
 
                 string sep = "/";
-                if (isWinOS)
+                if (isLinux)
                 {
                     sep = "/";
                 }
@@ -662,7 +651,7 @@ namespace IxriRa.CMS.Web.pump
 
 
                 context.Response.ContentType = "application/download";
-                context.Response.AddHeader("Content-Disposition", "attachment;   filename=" + functinname + "_" + System.DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".csv;");
+                context.Response.AddHeader("Content-Disposition", "attachment;   filename=" + functionname + "_" + System.DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".csv;");
                 context.Response.TransmitFile(tempFilename);
                 context.Response.Flush();
                 // Mono now and then renders the page after End all the same: keep it out of the file.
@@ -675,7 +664,7 @@ namespace IxriRa.CMS.Web.pump
             }
         }
 
-        private void ExportCSV3(HttpContext context, string tableName, string functinname, string sdate, string edate)
+        private void ExportCSV3(HttpContext context, string tableName, string functionname, string sdate, string edate)
         {
             try
             {
@@ -689,7 +678,7 @@ namespace IxriRa.CMS.Web.pump
                     }
                 }
                 catch (Exception ex) { }
-                bool isWinOS = true;
+                bool isLinux = true;
                 try
                 {
                     string os = Environment.OSVersion.VersionString;
@@ -697,21 +686,21 @@ namespace IxriRa.CMS.Web.pump
                     bool isContainWindow = os.ToLower().Contains("window");
                     if (isContainWindow)
                     {
-                        isWinOS = false;
+                        isLinux = false;
                     }
                     else
                     {
-                        isWinOS = true;
+                        isLinux = true;
                     }
 
                 }
                 catch
                 {
-                    isWinOS = true;
+                    isLinux = true;
                 }
 
                 string sep = "/";
-                if (isWinOS)
+                if (isLinux)
                 {
                     sep = "/";
                 }
@@ -750,7 +739,7 @@ namespace IxriRa.CMS.Web.pump
 
 
                 context.Response.ContentType = "application/download";
-                context.Response.AddHeader("Content-Disposition", "attachment;   filename=" + functinname + "_" + System.DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".csv;");
+                context.Response.AddHeader("Content-Disposition", "attachment;   filename=" + functionname + "_" + System.DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".csv;");
                 context.Response.TransmitFile(tempFilename);
                 context.Response.Flush();
                 // Mono now and then renders the page after End all the same: keep it out of the file.
@@ -774,28 +763,17 @@ namespace IxriRa.CMS.Web.pump
         public static List<object> GetChartData2()
         {
 
-            string str1 = System.DateTime.Now.ToString("yyyy-MM-dd ");
-            string strDateTime = DateTime.Now.ToString("HH");
-
-            Int16 intA = Convert.ToInt16(strDateTime);
-            if (intA >= 24)
-            {
-                intA = 0;
-            }
-
             List<Object> chartData = new List<Object>();
 
             bool isnodata = true;
             try
             {
-                Random RandNum = new Random();
-
                 chartData.Add(new object[4] { "  ", "  ", "  ", "  " });
 
               
-                HttpCookie myCookie1234f1f2 = HttpContext.Current.Request.Cookies["page6"];
+                HttpCookie modeCookie = HttpContext.Current.Request.Cookies["page6"];
 
-                if (myCookie1234f1f2.Value == "page6" || myCookie1234f1f2.Value == "page6dd")
+                if (modeCookie.Value == "page6" || modeCookie.Value == "page6dd")
                 {
                     HttpCookie httpCookieC1 = HttpContext.Current.Request.Cookies["p6day"];
                     if (string.IsNullOrEmpty(httpCookieC1.Value.Trim()))
@@ -811,21 +789,21 @@ namespace IxriRa.CMS.Web.pump
                         if (!string.IsNullOrEmpty(httpCookieC2.Value.Trim()) && !string.IsNullOrEmpty(httpCookieC1.Value.Trim()))
                         {
 
-                            string strA = "";
-                            if (myCookie1234f1f2.Value == "page6") strA = "Select logdatetime,hotoutc1,coldoutc1,outc1 FROM pumplog  where logdatetime between  @d1 and @d2 order by logdatetime desc  ";
-                            if (myCookie1234f1f2.Value == "page6dd") strA = " Select  DATE_FORMAT(logdatetime,'%Y-%m-%d') as i,ROUND(avg(hotoutc1),2),ROUND(avg(coldoutc1),4),ROUND(avg(outc1),2) FROM pumplog where pumplog.logdatetime between  @d1 and @d2 group by i order by i desc ";
+                            string sql = "";
+                            if (modeCookie.Value == "page6") sql = "Select logdatetime,hotoutc1,coldoutc1,outc1 FROM pumplog  where logdatetime between  @d1 and @d2 order by logdatetime desc  ";
+                            if (modeCookie.Value == "page6dd") sql = " Select  DATE_FORMAT(logdatetime,'%Y-%m-%d') as i,ROUND(avg(hotoutc1),2),ROUND(avg(coldoutc1),4),ROUND(avg(outc1),2) FROM pumplog where pumplog.logdatetime between  @d1 and @d2 group by i order by i desc ";
                             MySqlParameter[] dateParams = new MySqlParameter[] { new MySqlParameter("@d1", d1), new MySqlParameter("@d2", d2) };
 
-                            List<Object> asc1234 = new List<Object>();
+                            List<Object> rows = new List<Object>();
                             int ii = 0;
-                            using (MySqlDataReader myOtherMsqlDataReaderA1234 = SqlHelper.ExecuteReader(strA, false, dateParams))
+                            using (MySqlDataReader mdr = SqlHelper.ExecuteReader(sql, false, dateParams))
                             {
-                                while (myOtherMsqlDataReaderA1234.Read())
+                                while (mdr.Read())
                                 {
 
                                     isnodata = false;
-                                    object[] strData = new object[4] { myOtherMsqlDataReaderA1234[0].ToString(), myOtherMsqlDataReaderA1234[1], myOtherMsqlDataReaderA1234[2], myOtherMsqlDataReaderA1234[3] };
-                                    asc1234.Add(strData);
+                                    object[] strData = new object[4] { mdr[0].ToString(), mdr[1], mdr[2], mdr[3] };
+                                    rows.Add(strData);
                                     ii++;
                                 }
                             }
@@ -834,7 +812,7 @@ namespace IxriRa.CMS.Web.pump
                             // chart in time order.
                             for (int i = ii - 1; i > -1; i--)
                             {
-                                object strData = asc1234[i];
+                                object strData = rows[i];
                                 chartData.Add(strData);
                             }
 
@@ -851,22 +829,22 @@ namespace IxriRa.CMS.Web.pump
 
                     // In the live view the label is the minute of the hour, so labels wrap from 59
                     // back to 0 when the hour changes.
-                    string strA = "select DISTINCT MINUTE(logdatetime),hotoutc1,coldoutc1,outc1 from pumplog order by logdatetime  desc limit 60 ";
-                    List<Object> asc1234 = new List<Object>();
-                    using (MySqlDataReader myOtherMsqlDataReaderA1234 = SqlHelper.ExecuteReader(strA, false, new MySqlParameter[0]))
+                    string sql = "select DISTINCT MINUTE(logdatetime),hotoutc1,coldoutc1,outc1 from pumplog order by logdatetime  desc limit 60 ";
+                    List<Object> rows = new List<Object>();
+                    using (MySqlDataReader mdr = SqlHelper.ExecuteReader(sql, false, new MySqlParameter[0]))
                     {
-                        while (myOtherMsqlDataReaderA1234.Read())
+                        while (mdr.Read())
                         {
 
                             isnodata = false;
-                            object[] strData = new object[4] { myOtherMsqlDataReaderA1234[0].ToString(), myOtherMsqlDataReaderA1234[1], myOtherMsqlDataReaderA1234[2], myOtherMsqlDataReaderA1234[3] };
-                            asc1234.Add(strData);
+                            object[] strData = new object[4] { mdr[0].ToString(), mdr[1], mdr[2], mdr[3] };
+                            rows.Add(strData);
                         }
                     }
                     // Walking the list from its end puts the newest rows, 60 at most, in time order.
-                    for (int i = asc1234.Count - 1; i > -1; i--)
+                    for (int i = rows.Count - 1; i > -1; i--)
                     {
-                        object strData = asc1234[i];
+                        object strData = rows[i];
                         chartData.Add(strData);
 
                     }
@@ -889,10 +867,10 @@ namespace IxriRa.CMS.Web.pump
             }
             catch (Exception ex)
             {
-                using (StreamWriter swexA1231f2 = new StreamWriter("/tmp/ppuummppError.txt", true))
+                using (StreamWriter sw = new StreamWriter("/tmp/ppuummppError.txt", true))
                 //always append file
                 {
-                    swexA1231f2.WriteLine(ex.ToString() + Environment.NewLine);
+                    sw.WriteLine(ex.ToString() + Environment.NewLine);
                 }
 
             }
@@ -910,12 +888,12 @@ namespace IxriRa.CMS.Web.pump
         }
         protected void restate2()
         {
-            bool b1 = true;
-            DateTime mDateTime1;
+            bool logError = true;
+            DateTime today;
             
-            DateTime mDateTime0;
-            mDateTime1 = System.DateTime.Today;
-            mDateTime0 = DateTime.Today.AddDays(-1);
+            DateTime yesterday;
+            today = System.DateTime.Today;
+            yesterday = DateTime.Today.AddDays(-1);
 
             try
             {
@@ -930,28 +908,28 @@ namespace IxriRa.CMS.Web.pump
                  // The temperature averages use only rows where wateradd is non-null and non-zero.
                  // The meter spreads in the next query use every row in the same window. The
                  // window ends three minutes before now.
-                 using (MySqlDataReader cxm221 = SqlHelper.ExecuteReader("select AVG(hotoutc1),AVG(coldoutc1),MIN(watermeter) AS wmini,   MAX(watermeter) AS wmaxi,MIN(ckw4) AS minpckw4,   MAX(ckw4) AS maxpckw4  from pumplog where logdatetime between  '" + mDateTime1.ToString("yyyy-MM-dd ") + "00:00:00' and '" + DateTime.Now.AddMinutes(-3).ToString("yyyy-MM-dd HH:mm:ss") + "' and wateradd is not null  and wateradd != 0 ", false, new MySqlParameter[0]))
+                 using (MySqlDataReader mdr = SqlHelper.ExecuteReader("select AVG(hotoutc1),AVG(coldoutc1),MIN(watermeter) AS wmini,   MAX(watermeter) AS wmaxi,MIN(ckw4) AS minpckw4,   MAX(ckw4) AS maxpckw4  from pumplog where logdatetime between  '" + today.ToString("yyyy-MM-dd ") + "00:00:00' and '" + DateTime.Now.AddMinutes(-3).ToString("yyyy-MM-dd HH:mm:ss") + "' and wateradd is not null  and wateradd != 0 ", false, new MySqlParameter[0]))
                  {
-                    if (cxm221 .Read() && !cxm221.IsDBNull(0))
+                    if (mdr .Read() && !mdr.IsDBNull(0))
                      {
 
                         // The reader finds the column under the text "AVG(hotoutc1)" because the
                         // SELECT gives that expression no alias. Adding an alias means changing
                         // these lookups too.
-                        copt1 = double.Parse(cxm221["AVG(hotoutc1)"].ToString());
-                        copt3 = double.Parse(cxm221["AVG(coldoutc1)"].ToString());
+                        copt1 = double.Parse(mdr["AVG(hotoutc1)"].ToString());
+                        copt3 = double.Parse(mdr["AVG(coldoutc1)"].ToString());
                     }
                   }
                
-                 using (MySqlDataReader cxm221 = SqlHelper.ExecuteReader("select AVG(hotoutc1),AVG(coldoutc1),MIN(watermeter) AS wmini,   MAX(watermeter) AS wmaxi,MIN(ckw4) AS minpckw4,   MAX(ckw4) AS maxpckw4  from pumplog where logdatetime between  '" + mDateTime1.ToString("yyyy-MM-dd ") + "00:00:00' and '" + DateTime.Now.AddMinutes(-3).ToString("yyyy-MM-dd HH:mm:ss") + "'  ", false, new MySqlParameter[0]))
+                 using (MySqlDataReader mdr = SqlHelper.ExecuteReader("select AVG(hotoutc1),AVG(coldoutc1),MIN(watermeter) AS wmini,   MAX(watermeter) AS wmaxi,MIN(ckw4) AS minpckw4,   MAX(ckw4) AS maxpckw4  from pumplog where logdatetime between  '" + today.ToString("yyyy-MM-dd ") + "00:00:00' and '" + DateTime.Now.AddMinutes(-3).ToString("yyyy-MM-dd HH:mm:ss") + "'  ", false, new MySqlParameter[0]))
                  {
-                    if (cxm221.Read() && !cxm221.IsDBNull(2))
+                    if (mdr.Read() && !mdr.IsDBNull(2))
                      {
 
-                        double watermeter1 = double.Parse(cxm221["wmaxi"].ToString());
-                        double watermeter2 = double.Parse(cxm221["wmini"].ToString());
-                        double PowerMeter1 = double.Parse(cxm221["maxpckw4"].ToString());
-                        double PowerMeter2 = double.Parse(cxm221["minpckw4"].ToString());
+                        double watermeter1 = double.Parse(mdr["wmaxi"].ToString());
+                        double watermeter2 = double.Parse(mdr["wmini"].ToString());
+                        double PowerMeter1 = double.Parse(mdr["maxpckw4"].ToString());
+                        double PowerMeter2 = double.Parse(mdr["minpckw4"].ToString());
                         // Heat delivered over energy used. The average temperature rise is
                         // multiplied by the metered water and by 4.187, then divided by the
                         // metered kWh times 3600. Example: (55 - 45) × 1000 × 4.187 / (5 × 3600) =
@@ -971,24 +949,24 @@ namespace IxriRa.CMS.Web.pump
 
                 // The month window runs from the 1st of the current month at 00:00:00 up to now,
                 // with no three-minute margin.
-                using (MySqlDataReader cxm221 = SqlHelper.ExecuteReader("select AVG(hotoutc1),AVG(coldoutc1),MIN(watermeter) AS wmini,   MAX(watermeter) AS wmaxi,MIN(ckw4) AS minpckw4,   MAX(ckw4) AS maxpckw4  from pumplog where logdatetime between  '" + mDateTime1.ToString("yyyy-MM-01 ") + "00:00:00' and '" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss ") + "'  and wateradd is not null  and wateradd != 0 ", false, new MySqlParameter[0]))
+                using (MySqlDataReader mdr = SqlHelper.ExecuteReader("select AVG(hotoutc1),AVG(coldoutc1),MIN(watermeter) AS wmini,   MAX(watermeter) AS wmaxi,MIN(ckw4) AS minpckw4,   MAX(ckw4) AS maxpckw4  from pumplog where logdatetime between  '" + today.ToString("yyyy-MM-01 ") + "00:00:00' and '" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss ") + "'  and wateradd is not null  and wateradd != 0 ", false, new MySqlParameter[0]))
                  {
-                     if (cxm221.Read() && !cxm221.IsDBNull(0))
+                     if (mdr.Read() && !mdr.IsDBNull(0))
                      {
 
-                         copt1 = double.Parse(cxm221["AVG(hotoutc1)"].ToString());
-                         copt3 = double.Parse(cxm221["AVG(coldoutc1)"].ToString());
+                         copt1 = double.Parse(mdr["AVG(hotoutc1)"].ToString());
+                         copt3 = double.Parse(mdr["AVG(coldoutc1)"].ToString());
                      }
                  }
-                 using (MySqlDataReader cxm221 = SqlHelper.ExecuteReader("select AVG(hotoutc1),AVG(coldoutc1),MIN(watermeter) AS wmini,   MAX(watermeter) AS wmaxi,MIN(ckw4) AS minpckw4,   MAX(ckw4) AS maxpckw4  from pumplog where logdatetime between  '" + mDateTime1.ToString("yyyy-MM-01 ") + "00:00:00' and '" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss ") + "'  ", false, new MySqlParameter[0]))
+                 using (MySqlDataReader mdr = SqlHelper.ExecuteReader("select AVG(hotoutc1),AVG(coldoutc1),MIN(watermeter) AS wmini,   MAX(watermeter) AS wmaxi,MIN(ckw4) AS minpckw4,   MAX(ckw4) AS maxpckw4  from pumplog where logdatetime between  '" + today.ToString("yyyy-MM-01 ") + "00:00:00' and '" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss ") + "'  ", false, new MySqlParameter[0]))
                  {
-                     if (cxm221.Read() && !cxm221.IsDBNull(2))
+                     if (mdr.Read() && !mdr.IsDBNull(2))
                      {
 
-                         double watermeter1 = double.Parse(cxm221["wmaxi"].ToString());
-                         double watermeter2 = double.Parse(cxm221["wmini"].ToString());
-                         double PowerMeter1 = double.Parse(cxm221["maxpckw4"].ToString());
-                         double PowerMeter2 = double.Parse(cxm221["minpckw4"].ToString());
+                         double watermeter1 = double.Parse(mdr["wmaxi"].ToString());
+                         double watermeter2 = double.Parse(mdr["wmini"].ToString());
+                         double PowerMeter1 = double.Parse(mdr["maxpckw4"].ToString());
+                         double PowerMeter2 = double.Parse(mdr["minpckw4"].ToString());
 
                          // This is the same ratio as the daily figure, written another way. Since
                          // 3600 / 4.187 ≈ 859.8, dividing by 860 gives almost the same result.
@@ -1004,25 +982,25 @@ namespace IxriRa.CMS.Web.pump
                 // Yesterday runs from 00:00:00 yesterday to 00:00:00 today. BETWEEN includes both
                 // ends, so a row logged exactly at midnight counts in both yesterday's and today's
                 // figures.
-                using (MySqlDataReader cxm221 = SqlHelper.ExecuteReader("select AVG(hotoutc1),AVG(coldoutc1),MIN(watermeter) AS wmini,   MAX(watermeter) AS wmaxi,MIN(ckw4) AS minpckw4,   MAX(ckw4) AS maxpckw4  from pumplog where logdatetime between  '" + mDateTime0.ToString("yyyy-MM-dd ") + "00:00:00' and '" + mDateTime1.ToString("yyyy-MM-dd ") + "00:00:00'   and wateradd is not null  and wateradd != 0 ", false, new MySqlParameter[0]))
+                using (MySqlDataReader mdr = SqlHelper.ExecuteReader("select AVG(hotoutc1),AVG(coldoutc1),MIN(watermeter) AS wmini,   MAX(watermeter) AS wmaxi,MIN(ckw4) AS minpckw4,   MAX(ckw4) AS maxpckw4  from pumplog where logdatetime between  '" + yesterday.ToString("yyyy-MM-dd ") + "00:00:00' and '" + today.ToString("yyyy-MM-dd ") + "00:00:00'   and wateradd is not null  and wateradd != 0 ", false, new MySqlParameter[0]))
                  {
-                    if (cxm221 .Read())
+                    if (mdr .Read())
                      {
 
-                        copt11 = double.Parse(cxm221["AVG(hotoutc1)"].ToString());
-                        copt33 = double.Parse(cxm221["AVG(coldoutc1)"].ToString());
+                        copt11 = double.Parse(mdr["AVG(hotoutc1)"].ToString());
+                        copt33 = double.Parse(mdr["AVG(coldoutc1)"].ToString());
                     }
                   }
-                 using (MySqlDataReader cxm221 = SqlHelper.ExecuteReader("select AVG(hotoutc1),AVG(coldoutc1),MIN(watermeter) AS wmini,   MAX(watermeter) AS wmaxi,MIN(ckw4) AS minpckw4,   MAX(ckw4) AS maxpckw4  from pumplog where logdatetime between  '" + mDateTime0.ToString("yyyy-MM-dd ") + "00:00:00' and '" + mDateTime1.ToString("yyyy-MM-dd ") + "00:00:00'  ", false, new MySqlParameter[0]))
+                 using (MySqlDataReader mdr = SqlHelper.ExecuteReader("select AVG(hotoutc1),AVG(coldoutc1),MIN(watermeter) AS wmini,   MAX(watermeter) AS wmaxi,MIN(ckw4) AS minpckw4,   MAX(ckw4) AS maxpckw4  from pumplog where logdatetime between  '" + yesterday.ToString("yyyy-MM-dd ") + "00:00:00' and '" + today.ToString("yyyy-MM-dd ") + "00:00:00'  ", false, new MySqlParameter[0]))
                  {
-                     if (cxm221.Read())
+                     if (mdr.Read())
                      {
-                         double watermeter11 = double.Parse(cxm221["wmaxi"].ToString());
-                         double watermeter22 = double.Parse(cxm221["wmini"].ToString());
-                         double monthval1500 = double.Parse(cxm221["maxpckw4"].ToString());
-                         double monthval1200 = double.Parse(cxm221["minpckw4"].ToString());
+                         double watermeter11 = double.Parse(mdr["wmaxi"].ToString());
+                         double watermeter22 = double.Parse(mdr["wmini"].ToString());
+                         double PowerMeter1 = double.Parse(mdr["maxpckw4"].ToString());
+                         double PowerMeter2 = double.Parse(mdr["minpckw4"].ToString());
 
-                        copysday.Text = (((copt11 - copt33) * (watermeter11 - watermeter22) * 4.187) / ((monthval1500 - monthval1200) * 3600)).ToString("F2");
+                        copysday.Text = (((copt11 - copt33) * (watermeter11 - watermeter22) * 4.187) / ((PowerMeter1 - PowerMeter2) * 3600)).ToString("F2");
 
 
 
@@ -1032,9 +1010,9 @@ namespace IxriRa.CMS.Web.pump
                         // row and the label was set. If anything earlier throws, the insert waits
                         // for a later refresh.
                         bool isfind1 = false;
-                        using (MySqlDataReader cxm22122 = SqlHelper.ExecuteReader("Select  wdatetime  from copdata where wdatetime = '" + mDateTime0.ToString("yyyy-MM-dd") + "'", false, new MySqlParameter[0]))
+                        using (MySqlDataReader mdr2 = SqlHelper.ExecuteReader("Select  wdatetime  from copdata where wdatetime = '" + yesterday.ToString("yyyy-MM-dd") + "'", false, new MySqlParameter[0]))
                         {
-                            while (cxm22122.Read())
+                            while (mdr2.Read())
                             {
                                 isfind1 = true;
                             }
@@ -1043,7 +1021,7 @@ namespace IxriRa.CMS.Web.pump
                         {
 
                             //寫入COP數值
-                            SqlHelper.ExecuteNonQuery("INSERT INTO `copdata` ( `wdatetime`, `cop`) VALUES ('" + mDateTime0.ToString("yyyy-MM-dd") + "'," + copysday.Text + "); ", false, new MySqlParameter[0]);
+                            SqlHelper.ExecuteNonQuery("INSERT INTO `copdata` ( `wdatetime`, `cop`) VALUES ('" + yesterday.ToString("yyyy-MM-dd") + "'," + copysday.Text + "); ", false, new MySqlParameter[0]);
 
                         }
 
@@ -1055,24 +1033,24 @@ namespace IxriRa.CMS.Web.pump
                 // In January it steps back into December of the year before. AddMonths on day 1
                 // never has to clamp the day.
                 copbefm.Text = "0.0";
-                DateTime diff = DateTime.Now;
-                diff = DateTime.Parse(diff.ToString("yyyy-MM-01 "));
-                diff = diff.AddMonths(-1);
-                string first = diff.ToString("yyyy-MM-dd ");
+                DateTime lastMonth = DateTime.Now;
+                lastMonth = DateTime.Parse(lastMonth.ToString("yyyy-MM-01 "));
+                lastMonth = lastMonth.AddMonths(-1);
+                string first = lastMonth.ToString("yyyy-MM-dd ");
                 
 
                 // Unlike the other three figures, this one takes its averages over all rows, with
                 // no wateradd filter.
-                using (MySqlDataReader cxm221 = SqlHelper.ExecuteReader("select AVG(hotoutc1),AVG(coldoutc1),MIN(watermeter) AS wmini,   MAX(watermeter) AS wmaxi,MIN(ckw4) AS minpckw4,   MAX(ckw4) AS maxpckw4  from pumplog where logdatetime between  '" + first + "00:00:00' and '" + DateTime.Now.ToString("yyyy-MM-01 ") + "00:00:00' ", false, new MySqlParameter[0]))
+                using (MySqlDataReader mdr = SqlHelper.ExecuteReader("select AVG(hotoutc1),AVG(coldoutc1),MIN(watermeter) AS wmini,   MAX(watermeter) AS wmaxi,MIN(ckw4) AS minpckw4,   MAX(ckw4) AS maxpckw4  from pumplog where logdatetime between  '" + first + "00:00:00' and '" + DateTime.Now.ToString("yyyy-MM-01 ") + "00:00:00' ", false, new MySqlParameter[0]))
                  {
-                     if (cxm221.Read())
+                     if (mdr.Read())
                      {
-                         double copt44 = double.Parse(cxm221["AVG(hotoutc1)"].ToString());
-                         double copt55 = double.Parse(cxm221["AVG(coldoutc1)"].ToString());
-                         double watermeter1 = double.Parse(cxm221["wmaxi"].ToString());
-                         double watermeter2 = double.Parse(cxm221["wmini"].ToString());
-                         double PowerMeter1 = double.Parse(cxm221["maxpckw4"].ToString());
-                         double PowerMeter2 = double.Parse(cxm221["minpckw4"].ToString());
+                         double copt44 = double.Parse(mdr["AVG(hotoutc1)"].ToString());
+                         double copt55 = double.Parse(mdr["AVG(coldoutc1)"].ToString());
+                         double watermeter1 = double.Parse(mdr["wmaxi"].ToString());
+                         double watermeter2 = double.Parse(mdr["wmini"].ToString());
+                         double PowerMeter1 = double.Parse(mdr["maxpckw4"].ToString());
+                         double PowerMeter2 = double.Parse(mdr["minpckw4"].ToString());
 
                         copbefm.Text = (((copt44 - copt55) * (watermeter1 - watermeter2) * 4.187) / ((PowerMeter1 - PowerMeter2) * 3600)).ToString("F2");
                     }
@@ -1081,7 +1059,7 @@ namespace IxriRa.CMS.Web.pump
             }
             catch (Exception e)
             {
-                if (b1)
+                if (logError)
                 {
                     using (StreamWriter sw = File.AppendText("/tmp/coperror.txt"))
                     {
@@ -1094,23 +1072,23 @@ namespace IxriRa.CMS.Web.pump
 
             try
             {
-                using (MySqlDataReader MsqlDR2s = SqlHelper.ExecuteReader("select * from pumplog order by logdatetime desc limit 1", false, new MySqlParameter[0]))
+                using (MySqlDataReader mdr = SqlHelper.ExecuteReader("select * from pumplog order by logdatetime desc limit 1", false, new MySqlParameter[0]))
                 {
-                    if (MsqlDR2s.Read())
+                    if (mdr.Read())
                     {
 
                         
                         // Each label is reset to 0.0 just before its parse. A null column leaves
                         // 0.0 on that label, and the labels after it keep their earlier text.
                         hwc1.Text = "0.0";
-                        double hotoutc121 = double.Parse(MsqlDR2s["hotoutc1"].ToString());
-                        hwc1.Text = hotoutc121.ToString("F1");
+                        double hotout = double.Parse(mdr["hotoutc1"].ToString());
+                        hwc1.Text = hotout.ToString("F1");
                         bwc1.Text = "0.0";
-                        double coldoutc121 = double.Parse(MsqlDR2s["coldoutc1"].ToString());
-                        bwc1.Text = coldoutc121.ToString("F1");
+                        double coldout = double.Parse(mdr["coldoutc1"].ToString());
+                        bwc1.Text = coldout.ToString("F1");
                         bucketc1.Text = "0.0";
-                        double bucket1121 = double.Parse(MsqlDR2s["outc1"].ToString());
-                        bucketc1.Text = bucket1121.ToString("F1");
+                        double outTemp = double.Parse(mdr["outc1"].ToString());
+                        bucketc1.Text = outTemp.ToString("F1");
 
                     }
                 }
