@@ -2,7 +2,7 @@
 # Sourced by scripts/*.sh and stubs/start-stubs.sh; nothing here starts anything.
 ROOT="$(cd "$(dirname "${BASH_SOURCE[0]}")/.." && pwd)"
 RUN="$ROOT/.run"                      # runtime state: database files, logs, pid files (ignored by git)
-SITE="$ROOT/003_IxriRaCMSWeb/src"     # the web site's root
+SITE="$ROOT/IxriRa.CMS.Web/src"     # the web site's root
 SITE_URL="http://127.0.0.1:8080/"
 FASTCGI_PORT=9000
 DB_PORT=3307

@@ -12,7 +12,7 @@ namespace IxriRa.CMS.Tests
     /// </summary>
     public class KernelSiteTests : IDisposable
     {
-        static readonly string SiteDir = Path.Combine(Env.Root, "003_IxriRaCMSWeb", "src");
+        static readonly string SiteDir = Path.Combine(Env.Root, "IxriRa.CMS.Web", "src");
         static readonly string ProbeDir = Path.Combine(SiteDir, "tests-probe");
         readonly Site site = new Site();
 

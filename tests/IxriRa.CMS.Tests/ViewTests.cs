@@ -29,7 +29,7 @@ namespace IxriRa.CMS.Tests
 
         static string AppSetting(string key)
         {
-            return XDocument.Load(Path.Combine(Env.Root, "003_IxriRaCMSWeb", "src", "Web.config")).Descendants("add")
+            return XDocument.Load(Path.Combine(Env.Root, "IxriRa.CMS.Web", "src", "Web.config")).Descendants("add")
                 .Where(a => (string)a.Attribute("key") == key).Select(a => (string)a.Attribute("value")).FirstOrDefault();
         }
 

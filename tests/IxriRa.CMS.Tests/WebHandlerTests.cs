@@ -198,7 +198,7 @@ namespace IxriRa.CMS.Tests
         [Fact]
         public void DeviceFiles_modify_loads_the_file_into_the_row_and_delete_removes_it()
         {
-            string file = "devicefile_" + Tag() + ".bin", path = Path.Combine(Env.Root, "003_IxriRaCMSWeb", "src", "Upload", file), outside = "/tmp/" + file;
+            string file = "devicefile_" + Tag() + ".bin", path = Path.Combine(Env.Root, "IxriRa.CMS.Web", "src", "Upload", file), outside = "/tmp/" + file;
             const string H = "/Apps/IOTDeviceSystem/DeviceFiles.ashx?ACTION=";
             try
             {
@@ -429,7 +429,7 @@ namespace IxriRa.CMS.Tests
         [Fact]
         public void Singlemode_switches_SingleMode_in_Web_config_and_stops_the_card_service()
         {
-            string config = Path.Combine(Env.Root, "003_IxriRaCMSWeb", "src", "Web.config");
+            string config = Path.Combine(Env.Root, "IxriRa.CMS.Web", "src", "Web.config");
             byte[] original = File.ReadAllBytes(config);
             try
             {
