@@ -1793,6 +1793,8 @@ namespace IxriRa.CMS.Web.pump
 
                 context.Response.TransmitFile(path2);
                 context.Response.Flush();
+                // Mono now and then renders the page after End all the same: keep it out of the file.
+                context.Response.SuppressContent = true;
 
 
             }
